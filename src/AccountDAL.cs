@@ -17,6 +17,15 @@ namespace Selvetix.Finance.DataAccess
         //帐户相关
         //***********************
 
+        /// <summary>
+        /// The account types that carry a Total.
+        /// </summary>
+        public enum emType
+        {
+            fund = 21,
+            credit = 51
+        }
+
         private static string esc(string value)
         {
             // Doubling single quotes keeps a value inside its quoted literal, e.g. O'Neil becomes

@@ -1,0 +1,16 @@
+create table tbAccount (accID varchar(255) primary key, accName varchar(255), accType byte, accNO varchar(255), ownerID varchar(255), organID varchar(255), moneyName varchar(255), remark varchar(255), total money, balance money, beginDate datetime, accFlag byte default 0, sortNO integer, createTime datetime default Now(), updateTime datetime default Now());
+create table tbRecord (recordID varchar(255) primary key, accID varchar(255), cateID varchar(255), cateID1 varchar(255), cateID2 varchar(255), recIn money, recOut money, recInDef money, recOutDef money, quantity integer, occuDate datetime, occuPerID varchar(255), doType byte, doID varchar(255), isMain bit default false, remark varchar(255), accBalance money, accQuantity integer, recType byte, createTime datetime default Now(), updateTime datetime default Now());
+create table tbPlan (planID varchar(255) primary key, planName varchar(255), planType byte, remark varchar(255), freq varchar(255), beginDate datetime, endDate datetime, doDate datetime, doTimes integer, doSum integer default 0, autoDo bit default false, planMoney money, cateID varchar(255), occuPerID varchar(255), accMainID varchar(255), accOutID varchar(255), planFlag byte default 0, pRecType byte, lastBuildTime datetime, createTime datetime default Now(), updateTime datetime default Now());
+create table tbPlanItem (planItemID varchar(255) primary key, planID varchar(255), doDate datetime, isDo bit default false);
+create table tbBudget (bCateID varchar(255) primary key, m1 money, m2 money, m3 money, m4 money, m5 money, m6 money, m7 money, m8 money, m9 money, m10 money, m11 money, m12 money);
+create table tbCateInOut (cateID varchar(255) primary key, cateName varchar(255), parentID varchar(255), cateType byte, cateLevel byte, remark varchar(255), sortNO integer, isHide bit default false, isSys bit default false, createTime datetime default Now(), updateTime datetime default Now());
+create table tbPerOrg (perOrgID varchar(255) primary key, perOrgName varchar(255), perOrgType byte, remark varchar(255), sortNO integer, createTime datetime default Now(), updateTime datetime default Now());
+create table tbMoneyType (moneyName varchar(255) primary key, rate money, ab varchar(255), isDef bit default false, sortNO integer, updateTime datetime default Now());
+create table tbLog (logID varchar(255) primary key, content memo, userName varchar(255), doTime datetime default Now());
+create table tbDelLog (dLogID varchar(255) primary key, tableFrom varchar(255), delID varchar(255), delTime datetime default Now());
+create table tbNote (noteDate datetime primary key, body memo, awoke bit default false, noteText varchar(255));
+create table tbCommWord (wordID varchar(255) primary key, commWord varchar(255), createTime datetime default Now());
+insert into tbMoneyType (moneyName, rate, ab, isDef, sortNO) values ('人民币', 1, 'CNY', true, 1);
+insert into tbPerOrg (perOrgID, perOrgName, perOrgType, remark, sortNO) values ('1', '本人', 0, '', 1);
+insert into tbCateInOut (cateId,cateName,parentId,cateType,cateLevel,remark,sortNO,isHide,isSys) values ('-29','债权账户借出','0',200,1,'系统分类',-29,1,1);
+insert into tbCateInOut (cateId,cateName,parentId,cateType,cateLevel,remark,sortNO,isHide,isSys) values ('-30','债务账户借入','0',200,1,'系统分类',-30,1,1);
