@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -62,10 +63,19 @@ namespace Selvetix.Finance.DataAccess.Tests
         /// <summary>
         /// Opens an account with an opening record through AccountDAL.add.
         /// </summary>
-        protected static string NewAcc(string name, decimal balance = 0, byte type = 1, decimal? total = null)
+        protected static string NewAcc(string name, decimal balance = 0, byte type = 1, decimal? total = null, string date = "2024-01-01")
         {
             string msg;
-            return AccountDAL.add(Acc(name, type, balance, total), Rec("", balance, null, "2024-01-01", "-1", doType: 5), null, null, out msg);
+            return AccountDAL.add(Acc(name, type, balance, total), Rec("", balance, null, date, doType: 5), null, null, out msg);
+        }
+
+        /// <summary>
+        /// The account's records' running balances, in date order.
+        /// </summary>
+        protected static decimal[] RunningBalances(string accId)
+        {
+            return DAHelper.getDvBySql("select accBalance from tbRecord where accID='" + accId + "' order by occuDate,createTime").Cast<DataRowView>()
+                .Select(r => (decimal)r["accBalance"]).ToArray();
         }
 
         protected static decimal Balance(string accId)
