@@ -624,8 +624,8 @@ namespace Selvetix.Finance.DataAccess
 				+ (perId == "all" ? " and cateId<>'-205' and cateId<>'-206' " : (" and r.occuperId='" + toSqlText(perId) + "'"))
 				+ (recType == "all" ? "" : (" and recType=" + toSqlNumber(recType)))
 				+ ") as s on c.cateID=s.cateID where "
-				+ (isIn ? "(c.cateType=1 or c.cateId='-11' or (c.cateId='-21' and recIn<>null)) "
-					: "(c.cateType=0 or (c.cateId='-21' and recOut<>null))")
+				+ (isIn ? "(c.cateType=1 or c.cateId='-11' or (c.cateId='-21' and recIn is not null)) "
+					: "(c.cateType=0 or (c.cateId='-21' and recOut is not null))")
 				+ " order by occuDate asc,s.createTime asc;";
 			return DAHelper.getDvBySql(sql);
 		}
@@ -644,7 +644,7 @@ namespace Selvetix.Finance.DataAccess
                 + "occuDate,occuPerID,r.Remark,r.createTime,c.cateName from tbCateInout as c inner join   tbRecord as r "
                 + "on c.cateId=r.cateId   where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
                 + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss")
-                + "# and accId='" + toSqlText(accId) + (isIn == "all" ? "' " : "' and  " + (isIn == "in" ? "recIn<>null " : "recOut<>null ")) 
+                + "# and accId='" + toSqlText(accId) + (isIn == "all" ? "' " : "' and  " + (isIn == "in" ? "recIn is not null " : "recOut is not null ")) 
                 + " order by occuDate asc,r.createTime asc;";
             return DAHelper.getDvBySql(sql);
 		}

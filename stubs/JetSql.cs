@@ -36,7 +36,8 @@ namespace System.Data.OleDb
 
         /// <summary>
         /// Turns Jet SQL into SQLite's: #date# literals and quoted dates into the one date form,
-        /// ? into numbered values, Now(), text joined with +, select top N, and memo in DDL.
+        /// ? into numbered values, Now(), True as -1, text joined with +, select top N, and memo
+        /// in DDL.
         /// </summary>
         internal static string Translate(string sql)
         {
@@ -106,6 +107,8 @@ namespace System.Data.OleDb
                 }
                 else if (token == "+" && (word(w - 1).StartsWith("'") || word(w + 1).StartsWith("'")))
                     tokens[words[w]] = "||";
+                else if (token == "true")
+                    tokens[words[w]] = "-1";
                 else if (token == "memo" && isDdl)
                     tokens[words[w]] = "text";
             }

@@ -43,10 +43,10 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         protected static RecordInfo Rec(string accId, decimal? recIn, decimal? recOut, string date, string cate1 = "c1", string cate2 = null,
-            int? quantity = null, string per = "1", byte doType = 11, byte recType = 0, string doId = "d", string remark = "r")
+            int? quantity = null, string per = "1", byte doType = 11, byte recType = 0, string doId = "d", string remark = "r", bool isMain = true)
         {
             NameValueCollection v = new NameValueCollection { { "accID", accId }, { "cateID1", cate1 }, { "cateID2", cate2 }, { "occuDate", date },
-                { "occuPerId", per }, { "doID", doId }, { "isMain", "true" }, { "doType", doType.ToString() }, { "recType", recType.ToString() }, { "remark", remark } };
+                { "occuPerId", per }, { "doID", doId }, { "isMain", isMain.ToString() }, { "doType", doType.ToString() }, { "recType", recType.ToString() }, { "remark", remark } };
             if (recIn != null) { v.Add("in", Str(recIn)); v.Add("inDef", Str(recIn)); }
             if (recOut != null) { v.Add("out", Str(recOut)); v.Add("outDef", Str(recOut)); }
             if (quantity != null) v.Add("quantity", quantity.ToString());
@@ -76,6 +76,17 @@ namespace Selvetix.Finance.DataAccess.Tests
         {
             return DAHelper.getDvBySql("select accBalance from tbRecord where accID='" + accId + "' order by occuDate,createTime").Cast<DataRowView>()
                 .Select(r => (decimal)r["accBalance"]).ToArray();
+        }
+
+        protected static string RecId(string doId)
+        {
+            return (string)DAHelper.execScalar("select recordID from tbRecord where doID='" + doId + "' order by isMain");
+        }
+
+        protected static void Cate(string id, byte type, string parent = "0")
+        {
+            DAHelper.execNonQuery("insert into tbCateInOut (cateID,cateName,parentID,cateType,cateLevel,sortNO) values ('" + id + "','" + id + "','" + parent + "',"
+                + type + "," + (parent == "0" ? 1 : 2) + ",1)");
         }
 
         protected static decimal Balance(string accId)
