@@ -113,7 +113,7 @@ namespace Selvetix.Finance.DataAccess
         {
             // Totals are grouped by first-level category only. '-201', '-205' and '-206' are left
             // out at that level.
-            string sql = "select sum(" + (isIn ? "RecInDef" : "RecOutDef") + ") as sSum,cateId1,c.cateName FROM TBRecord r  inner join tbCateInout c on c.cateId=r.cateId1  where " + (isIn ? "recInDef" : "recOutDef") + "<>null and  c.cateType=" + (isIn ? "1" : "0") + "  and cateId1<>'-201' " + (isIncDebt?"":noClaimsDebt_c) + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# " + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and occuPerId='" + sqlText(perId) + "'") + " and cateId1<>'-205' and cateId1<>'-206'  group by cateId1,cateName;";
+            string sql = "select sum(" + (isIn ? "RecInDef" : "RecOutDef") + ") as sSum,cateId1,c.cateName FROM TBRecord r  inner join tbCateInout c on c.cateId=r.cateId1  where " + (isIn ? "recInDef" : "recOutDef") + " is not null and  c.cateType=" + (isIn ? "1" : "0") + "  and cateId1<>'-201' " + (isIncDebt?"":noClaimsDebt_c) + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# " + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and occuPerId='" + sqlText(perId) + "'") + " and cateId1<>'-205' and cateId1<>'-206'  group by cateId1,cateName;";
 
             DataView dv = DAHelper.getDvBySql(sql);
             // The sort applies only to this view, not to the query result. Smallest totals come
@@ -136,7 +136,7 @@ namespace Selvetix.Finance.DataAccess
         {
             // Unlike the sibling methods, debt categories are always excluded here, and there is
             // no isIncDebt switch.
-            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum,r.cateId,cateId1,cateid2  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200  and r.cateId1='" + sqlText(cateId) + "' " + noClaimsDebt_c + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : "and OccuPerID='" + sqlText(perId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "#  and r.cateId<>'-205' and r.cateId<>'-206' group by r.cateId,cateId1,cateId2;";
+            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum,r.cateId,cateId1,cateid2  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200  and r.cateId1='" + sqlText(cateId) + "' " + noClaimsDebt_c + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and OccuPerID='" + sqlText(perId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "#  and r.cateId<>'-205' and r.cateId<>'-206' group by r.cateId,cateId1,cateId2;";
             return DAHelper.getDvBySql(sql);
         }
         /// <summary>
