@@ -141,7 +141,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M4_M5_OperationAndDeletionLogs()
+        public void M4_OperationLog()
         {
             Assert.Equal(1, AdminDAL.logAdd("it's done", "me"));
             DateTime now = DateTime.Now;
@@ -153,7 +153,12 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Single(AdminDAL.logGet(now.AddMinutes(-5), now.AddMinutes(5)));
             Assert.True(AdminDAL.logDelByDate(now.AddMinutes(5)));
             Assert.Empty(AdminDAL.logGet(now.AddMinutes(-5), now.AddMinutes(5)));
+        }
 
+        [Fact]
+        public void M5_DeletionLog()
+        {
+            DateTime now = DateTime.Now;
             Assert.Equal(1, AdminDAL.delLogAdd("tbRecord", "r1"));
             Assert.Equal("r1", AdminDAL.delLogGetByDate(now.AddMinutes(-5))[0]["delID"]);
             Assert.Empty(AdminDAL.delLogGetByDate(now.AddMinutes(5)));
