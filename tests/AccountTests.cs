@@ -124,7 +124,7 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Equal("2024", all[0]["accYear"]);
             Assert.Equal(1, AccountDAL.getLogoutAcc("ClaimsDebt")[0]["accCount"]);
             Assert.Equal(1, AccountDAL.getLogoutAcc("1")[0]["accCount"]);
-            Assert.Equal(0, AccountDAL.getLogoutAcc("21").Count);
+            Assert.Empty(AccountDAL.getLogoutAcc("21"));
         }
 
         [Fact]
@@ -135,7 +135,7 @@ namespace Selvetix.Finance.DataAccess.Tests
             string msg;
             Assert.True(AccountDAL.close(cash, out msg));
             Assert.Equal(201, AccountDAL.getByID(cash).AccFlag);
-            Assert.Equal(0, PlanDAL.getPlanByType("all").Count);
+            Assert.Empty(PlanDAL.getPlanByType("all"));
             Assert.Equal(2, AccountDAL.getCloseAccSql(cash).Count);
             Assert.True(AccountDAL.open(cash));
             Assert.Equal(0, AccountDAL.getByID(cash).AccFlag);
@@ -155,7 +155,7 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.True(AccountDAL.delById(cash, out msg));
             Assert.Null(AccountDAL.getByID(cash));
             Assert.Null(DAHelper.execScalar("select * from tbRecord"));
-            Assert.Equal(1, PlanDAL.getPlanByType("all").Count);
+            Assert.Single(PlanDAL.getPlanByType("all"));
         }
     }
 }
