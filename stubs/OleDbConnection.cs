@@ -9,7 +9,7 @@ namespace System.Data.OleDb
     /// Opens the file that the connection string's Data Source names as a SQLite database, with
     /// the Jet functions that the library's SQL calls.
     /// </summary>
-    public sealed class OleDbConnection : IDisposable
+    public sealed class OleDbConnection
     {
         readonly string connectionString;
         internal SqliteConnection Sqlite;
@@ -43,11 +43,6 @@ namespace System.Data.OleDb
             if (Sqlite != null)
                 Sqlite.Dispose();
             Sqlite = null;
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
     }
 
