@@ -838,7 +838,7 @@ namespace Selvetix.Finance.DataAccess
     {
         List<string> sqlList =new List<string>();
         RecordInfo oldRec=RecordDAL.getByID(c[2].Substring(1,c[2].Length-2));
-        string strTotal=oldRec.Quantity==null?"":"total=total+(-"+oldRec.Quantity.Value.ToString()+"),";
+        string strTotal=oldRec.Quantity==null?"":"total=total+("+(oldRec.RecIn!=null?"-":"")+oldRec.Quantity.Value.ToString()+"),";
 
         if(oldRec.RecIn!=null)
         {

@@ -926,7 +926,7 @@ namespace Selvetix.Finance.DataAccess
 			string accId = r["accId"].ToString();
 			string quan = r["quantity"].ToString();
 			bool isNoHasQuan=quan==string.Empty;
-			string totalUpdateStr = isNoHasQuan ? "" : ("total=total+(-" + quan + "),");
+			string totalUpdateStr = isNoHasQuan ? "" : ("total=total+(" + (_in != string.Empty ? "-" : "") + quan + "),");
 
 			bool b1=_in!=string.Empty;
 			if (b1)

@@ -134,6 +134,12 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Equal(new decimal[] { 100, 95 }, RunningBalances(cash));
             Assert.Equal(500, Balance(bank));
             Assert.Null(RecId("t"));
+
+            string shares = NewAcc("Shares", 0, 51, 0);
+            RecordDAL.investIn(Rec(shares, 50, null, "2024-02-01", quantity: 100), Rec(cash, null, 50, "2024-02-01"), out msg);
+            RecordDAL.investOut(Rec(shares, null, 20, "2024-03-01", quantity: 40, doId: "s"), Rec(cash, 25, null, "2024-03-01", doId: "s", isMain: false), false, out msg);
+            Assert.True(RecordDAL.delRecord(RecordDAL.getAboutByID(RecId("s")), out msg));
+            Assert.Equal(100, AccountDAL.getByID(shares).Total);
         }
 
         string inv;

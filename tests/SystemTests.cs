@@ -38,6 +38,9 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Equal(new decimal?[] { 150, 12 }, new[] { Balance("a1"), AccountDAL.getByID("a1").Total });
             Assert.Equal(150, RecordDAL.getByID("r1").RecIn);
             Assert.Equal(new DateTime(2024, 3, 2, 11, 0, 0), AdminDAL.getRecUpdateTime("r1"));
+            Assert.True(AdminDAL.RecInAdd(Record("r3", "a1", "", "50", "5", T), "'a1'", "'x1'", "'x1'", "''", "'p9'"));
+            Assert.True(AdminDAL.RecInDel(new[] { "'dl'", "'tbRecord'", "'r3'" }));
+            Assert.Equal(12, AccountDAL.getByID("a1").Total);
             Assert.True(AdminDAL.RecInDel(new[] { "'dl'", "'tbRecord'", "'r1'" }));
             Assert.Equal(new decimal?[] { 0, 0 }, new[] { Balance("a1"), AccountDAL.getByID("a1").Total });
             Assert.Null(RecordDAL.getByID("r1"));
