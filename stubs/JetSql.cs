@@ -3,13 +3,15 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
     /// <summary>
     /// What Jet does that SQLite does not: its SQL text, its functions and its value types.
-    /// Dates are kept as text 'yyyy-MM-dd HH:mm:ss', so that they compare, sort and group in order.
+    /// Dates are kept as text; a datetime column compares, sorts and groups its values as dates,
+    /// and a text column regardless of case.
     /// </summary>
     internal static class JetSql
     {
@@ -35,9 +37,9 @@ namespace System.Data.OleDb
         }
 
         /// <summary>
-        /// Turns Jet SQL into SQLite's: #date# literals and quoted dates into the one date form,
-        /// ? into numbered values, Now(), True as -1, text joined with +, select top N, and memo
-        /// in DDL.
+        /// Turns Jet SQL into SQLite's: #date# literals into the one date form, ? into numbered
+        /// values, Now(), True as -1, -- as two minus signs, text joined with +, select top N, and
+        /// in DDL memo and the collations of text and datetime columns.
         /// </summary>
         internal static string Translate(string sql)
         {
@@ -47,14 +49,13 @@ namespace System.Data.OleDb
             {
                 char c = sql[i];
                 int start = i;
-                DateTime date;
                 if (c == '\'')
                 {
                     StringBuilder text = new StringBuilder();
                     for (i++; i < sql.Length && (sql[i] != '\'' || (i + 1 < sql.Length && sql[i + 1] == '\'')); i++)
                         text.Append(sql[i] == '\'' ? sql[i++] : sql[i]);
                     i++;
-                    tokens.Add(quote(tryDate(text.ToString(), out date) ? date.ToString(DateForm, CultureInfo.InvariantCulture) : text.ToString()));
+                    tokens.Add(quote(text.ToString()));
                 }
                 else if (c == '#')
                 {
@@ -80,7 +81,7 @@ namespace System.Data.OleDb
                 }
                 else
                 {
-                    tokens.Add(c.ToString());
+                    tokens.Add(c == '-' ? "- " : c.ToString());
                     i++;
                 }
             }
@@ -110,13 +111,27 @@ namespace System.Data.OleDb
                 else if (token == "true")
                     tokens[words[w]] = "-1";
                 else if (token == "memo" && isDdl)
-                    tokens[words[w]] = "text";
+                    tokens[words[w]] = "text collate jettext";
+                else if (token == "varchar" && isDdl)
+                    tokens[words[word(w + 1) == "(" ? w + 3 : w]] += " collate jettext";
+                else if (token == "datetime" && isDdl)
+                    tokens[words[w]] += " collate jetdate";
             }
             return string.Concat(tokens).Trim().TrimEnd(';') + limit + ";";
         }
 
         internal static void AddFunctions(SqliteConnection conn)
         {
+            conn.CreateCollation("jettext", (a, b) => string.Compare(a, b, StringComparison.OrdinalIgnoreCase));
+            conn.CreateCollation("jetdate", (a, b) =>
+            {
+                DateTime x, y;
+                return tryDate(a, out x) && tryDate(b, out y) ? x.CompareTo(y) : string.Compare(a, b, StringComparison.OrdinalIgnoreCase);
+            });
+            // Jet's like, with % and _, regardless of case for every letter.
+            conn.CreateFunction<string, string, object>("like", (pattern, text) => pattern == null || text == null ? null
+                : (object)Regex.IsMatch(text, "^" + Regex.Escape(pattern).Replace("%", ".*").Replace("_", ".") + "$",
+                    RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant));
             conn.CreateFunction<object, object>("year", v => v == null ? null : (object)(long)toDate(v).Year);
             conn.CreateFunction<object, object>("month", v => v == null ? null : (object)(long)toDate(v).Month);
             conn.CreateFunction<object, object>("cstr", v => v == null ? null : Convert.ToString(v, CultureInfo.InvariantCulture));

@@ -22,7 +22,7 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Equal(bank, plan["accMainID"]);
             Assert.Equal(cash, plan["accOutID"]);
 
-            Assert.Equal("-2", AccountDAL.add(Acc("Cash"), Rec("", 1, null, "2024-03-01"), null, null, out msg));
+            Assert.Equal("-2", AccountDAL.add(Acc("CASH"), Rec("", 1, null, "2024-03-01"), null, null, out msg));
             Assert.Equal(2, AccountDAL.getAll().Count);
         }
 
@@ -57,7 +57,7 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Equal(new DateTime(2023, 5, 6), a.BeginDate);
             Assert.Equal("it's mine", a.Remark);
             Assert.Equal("no1", a.AccNO);
-            Assert.Equal(-2, AccountDAL.edit(cash, "Bank", "", "", "", "2023-05-06", ""));
+            Assert.Equal(-2, AccountDAL.edit(cash, "BANK", "", "", "", "2023-05-06", ""));
         }
 
         [Fact]

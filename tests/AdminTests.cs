@@ -16,8 +16,8 @@ namespace Selvetix.Finance.DataAccess.Tests
         public void M1_Currencies()
         {
             Assert.Equal(1, AdminDAL.moneyTypeAdd("Dollar", "USD", 7.1m));
-            Assert.Equal(-2, AdminDAL.moneyTypeAdd("Dollar", "XXX", 1));
-            Assert.Equal(-3, AdminDAL.moneyTypeAdd("Other", "USD", 1));
+            Assert.Equal(-2, AdminDAL.moneyTypeAdd("DOLLAR", "XXX", 1));
+            Assert.Equal(-3, AdminDAL.moneyTypeAdd("Other", "usd", 1));
             Assert.Equal(1, AdminDAL.monetTypeEdit("Dollar", "US Dollar", "USD", "US$", 7.2m));
             Assert.Equal(-2, AdminDAL.monetTypeEdit("US Dollar", "人民币", "US$", "US$", 1));
             Assert.Equal(-3, AdminDAL.monetTypeEdit("US Dollar", "US Dollar", "US$", "CNY", 1));

@@ -18,10 +18,10 @@ namespace Selvetix.Finance.DataAccess.Tests
         public void N1_KeepsADaysNote()
         {
             string body = "it's a \"quoted\" body; with ? and #";
-            Assert.Equal(1, Note.saveNote(day.AddHours(15), body, " short ", true));
+            Assert.Equal(1, Note.saveNote(day.AddHours(15), body, " 2024/1/31 ", true));
             DataRowView note = Note.getNoteByDate(day);
             Assert.Equal(body, note["body"]);
-            Assert.Equal("short", note["noteText"]);
+            Assert.Equal("2024/1/31", note["noteText"]);
             Assert.True((bool)note["awoke"]);
 
             Assert.Equal(2, Note.saveNote(day, "new", new string('x', 120), false));
@@ -42,9 +42,10 @@ namespace Selvetix.Finance.DataAccess.Tests
         public void N2_FindsNotes()
         {
             foreach (string d in new[] { "2023-12-24", "2024-01-02", "2024-01-20", "2024-03-05", "2024-11-30" })
-                Note.saveNote(DateTime.Parse(d), "b", "note of " + d, false);
+                Note.saveNote(DateTime.Parse(d), "b", "Café with Zoë on " + d, false);
             Assert.Null(Note.getNoteBySearch(""));
             Assert.Equal(2, Note.getNoteBySearch("2024-01").Count);
+            Assert.Equal(5, Note.getNoteBySearch("ZOË").Count);
             DataView jan = Note.getNoteByMonth(new DateTime(2024, 1, 15));
             Assert.Equal(new DateTime(2024, 1, 20), jan[0]["noteDate"]);
             Assert.Equal(2, jan.Count);

@@ -103,6 +103,10 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Equal(new decimal[] { 100, 130, 135 }, RunningBalances(cash));
             Assert.Equal(470, Balance(bank));
             Assert.Equal(new decimal[] { 500, 470 }, RunningBalances(bank));
+
+            RecordDAL.outAcc(Rec(cash, null, 80, "2024-04-01", doId: "o"), out msg);
+            Assert.True(RecordDAL.editRecord(RecordDAL.getAboutByID(RecId("o")), Rec(cash, null, 30, "2024-04-01"), null, out msg));
+            Assert.Equal(105, Balance(cash));
         }
 
         [Fact]
