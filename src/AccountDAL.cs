@@ -85,7 +85,7 @@ namespace Selvetix.Finance.DataAccess
             List<string> list = new List<string>();
             string newAccID=DAHelper.getID();
 
-            list.Add("insert into tbAccount (AccID,AccName,AccType,AccNO,OwnerID,OrganID,MoneyName,Remark,Total,Balance,BeginDate,sortNO) values ('" + newAccID + "','" + esc(a.Name) + "'," + a.Type + ",'"+esc(a.AccNO)+"','"+esc(a.OwnerID)+"','"+esc(a.OrganID)+"','"+esc(a.MoneyName)+"','" + esc(a.Remark) + "'," + (a.Total.HasValue ? a.Total.ToString() : "null") + "," + a.Balance + ",'"+a.BeginDate.ToString("yyyy/MM/dd HH:mm:ss")+"',"+getAddAccSortNo()+");");
+            list.Add("insert into tbAccount (AccID,AccName,AccType,AccNO,OwnerID,OrganID,MoneyName,Remark,Total,Balance,BeginDate,sortNO) values ('" + newAccID + "','" + esc(a.Name) + "'," + a.Type + ",'"+esc(a.AccNO)+"','"+esc(a.OwnerID)+"','"+esc(a.OrganID)+"','"+esc(a.MoneyName)+"','" + esc(a.Remark) + "'," + (a.Total.HasValue ? a.Total.Value.ToString(CultureInfo.InvariantCulture) : "null") + "," + a.Balance.ToString(CultureInfo.InvariantCulture) + ",'"+a.BeginDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)+"',"+getAddAccSortNo()+");");
             
             // The opening record can only get its account ID here, after the new GUID exists.
             inRec.AccID = newAccID;
@@ -133,7 +133,7 @@ namespace Selvetix.Finance.DataAccess
             List<string> list = new List<string>();
             string newAccID = DAHelper.getID();
 
-            list.Add("insert into tbAccount (AccID,AccName,AccType,AccNO,OwnerID,OrganID,MoneyName,Remark,Balance,BeginDate,sortNO) values ('" + newAccID + "','" + esc(a.Name) + "'," + a.Type + ",'" + esc(a.AccNO) + "','" + esc(a.OwnerID) + "','" + esc(a.OrganID) + "','" + esc(a.MoneyName) + "','" + esc(a.Remark) + "'," + a.Balance + ",'" + a.BeginDate.ToString("yyyy/MM/dd HH:mm:ss") + "'," + getAddAccSortNo() + ");");
+            list.Add("insert into tbAccount (AccID,AccName,AccType,AccNO,OwnerID,OrganID,MoneyName,Remark,Balance,BeginDate,sortNO) values ('" + newAccID + "','" + esc(a.Name) + "'," + a.Type + ",'" + esc(a.AccNO) + "','" + esc(a.OwnerID) + "','" + esc(a.OrganID) + "','" + esc(a.MoneyName) + "','" + esc(a.Remark) + "'," + a.Balance.ToString(CultureInfo.InvariantCulture) + ",'" + a.BeginDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'," + getAddAccSortNo() + ");");
 
             debtRec.AccID = newAccID;
             list.AddRange(RecordDAL.getAddSqlStr(debtRec));
@@ -181,7 +181,7 @@ namespace Selvetix.Finance.DataAccess
         {
             List<string> list = new List<string>();
             list.AddRange(RecordDAL.getAddSqlStr(rec));
-            list.Add("update tbAccount set Total=" + (total == null ? "null" : decValue(total)) + ",Balance=" + money + ",updateTime=Now() where accId='" + esc(id) + "';");
+            list.Add("update tbAccount set Total=" + (total == null ? "null" : decValue(total)) + ",Balance=" + money.ToString(CultureInfo.InvariantCulture) + ",updateTime=Now() where accId='" + esc(id) + "';");
 
             return DAHelper.cusSqlListWithTran(list, out reMsg) == 1;
         }
@@ -196,9 +196,8 @@ namespace Selvetix.Finance.DataAccess
             AccountInfo acc = getByID(formId);
 
             List<string> list = new List<string>();
-            // Total is added only for fund and credit types; acc.Total.Value throws if such an
-            // account has no total.
-            list.Add("update tbAccount set "+(acc.Type==(byte)AccountDAL.emType.fund||acc.Type==(byte)AccountDAL.emType.credit?"total=total+"+acc.Total.Value+",":"")+"Balance=Balance+" + acc.Balance + ",updateTime=Now() where accId='" + esc(toId) + "';");
+            // Total is added only for fund and credit types; such an account with no total adds 0.
+            list.Add("update tbAccount set "+(acc.Type==(byte)AccountDAL.emType.fund||acc.Type==(byte)AccountDAL.emType.credit?"total=total+"+acc.Total.GetValueOrDefault().ToString(CultureInfo.InvariantCulture)+",":"")+"Balance=Balance+" + acc.Balance.ToString(CultureInfo.InvariantCulture) + ",updateTime=Now() where accId='" + esc(toId) + "';");
             list.Add("update tbRecord set accId='" + esc(toId) + "' where accId='" + esc(formId) + "';");
             list.Add("update tbPlan set accMainId='" + esc(toId) + "' where accMainId='" + esc(formId) + "';");
             list.Add("update tbPlan set accOutId='" + esc(toId) + "' where accOutId='" + esc(formId) + "';");

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 
 namespace Selvetix.Finance.DataAccess
 {
@@ -32,9 +33,9 @@ namespace Selvetix.Finance.DataAccess
             if(isHaveMoneyAb
                 (ab))
                 return -3;
-            int sortNo=(int)DAHelper.execScalar("select max(sortNo) from tbMoneyType;");
+            int sortNo=DAHelper.execScalar("select max(sortNo) from tbMoneyType;") as int? ?? 0;
             sortNo++;
-            string sql="insert into tbMoneyType (MoneyName,Rate,sortNO,ab) values ('"+sqlEsc(name)+"',"+rate.ToString()+","+sortNo.ToString()+",'"+sqlEsc(ab)+"');";
+            string sql="insert into tbMoneyType (MoneyName,Rate,sortNO,ab) values ('"+sqlEsc(name)+"',"+rate.ToString(CultureInfo.InvariantCulture)+","+sortNo.ToString()+",'"+sqlEsc(ab)+"');";
             return DAHelper.execNonQuery(sql);
         }
         /// <summary>
@@ -57,7 +58,7 @@ namespace Selvetix.Finance.DataAccess
                     return -3;
 
             }
-            string sql="update tbMoneyType set MoneyName='"+sqlEsc(name)+"',ab='"+sqlEsc(ab)+"',rate="+rate.ToString()+",updateTime=Now() where MoneyName='"+sqlEsc(oldName)+"';";
+            string sql="update tbMoneyType set MoneyName='"+sqlEsc(name)+"',ab='"+sqlEsc(ab)+"',rate="+rate.ToString(CultureInfo.InvariantCulture)+",updateTime=Now() where MoneyName='"+sqlEsc(oldName)+"';";
             return DAHelper.execNonQuery(sql);
         }
         /// <summary>
@@ -68,7 +69,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static bool moneyRateEdit(string name,decimal rate)
         {
-            string sql="update tbMoneyType set rate="+rate.ToString()+",updateTime=Now() where MoneyName='"+sqlEsc(name)+"';";
+            string sql="update tbMoneyType set rate="+rate.ToString(CultureInfo.InvariantCulture)+",updateTime=Now() where MoneyName='"+sqlEsc(name)+"';";
             return DAHelper.execNonQuery(sql)==1;
         }
         /// <summary>
@@ -192,7 +193,7 @@ namespace Selvetix.Finance.DataAccess
         {
             if(isHavePerOrgByName(p.PerOrgName))
                 return "-2";
-            int sortNo=(int)DAHelper.execScalar("select max(sortNo) from tbPerOrg;");
+            int sortNo=DAHelper.execScalar("select max(sortNo) from tbPerOrg;") as int? ?? 0;
             sortNo++;
             string newPerId=DAHelper.getID();
             string sql="insert into tbPerOrg (PerOrgID,PerOrgName,PerOrgType,remark,sortNO) values ('"+newPerId+"','"+sqlEsc(p.PerOrgName)+"',"+p.PerOrgType.ToString()+",'"+sqlEsc(p.Remark)+"',"+sortNo.ToString()+");";
@@ -411,12 +412,12 @@ namespace Selvetix.Finance.DataAccess
         {
             if(isHaveCateByName(c.Name)) 
                 return "-2";
-            int sortNo=(int)DAHelper.execScalar("select max(sortNo) from tbCateInOut;");
+            int sortNo=DAHelper.execScalar("select max(sortNo) from tbCateInOut;") as int? ?? 0;
             sortNo++;
             string newId=DAHelper.getID();
             string sql="insert into tbCateInOut (cateId,cateName,parentId,cateType,cateLevel,remark,sortNO) values ('"
                 +newId+"','" +sqlEsc(c.Name)+"','"+sqlEsc(c.ParentID)+"',"+c.CateType.ToString()+","+c.Level.ToString()
-                +",'"+sqlEsc(c.Remark)+"',"+sortNo.ToString()+");";
+                +",'"+sqlEsc(c.Remark)+"',"+sortNo.ToString(CultureInfo.InvariantCulture)+");";
            
             if(DAHelper.execNonQuery(sql)!=1)
                 return "-1";
@@ -555,7 +556,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static DataView  logGet(DateTime startDate,DateTime endDate)
         {
-            string sql="select * from tbLog where doTime>=#"+startDate.ToString("yyyy/MM/dd HH:mm:ss")+"# and doTime<=#"+endDate.ToString("yyyy/MM/dd HH:mm:ss")+"# order by doTime desc;";
+            string sql="select * from tbLog where doTime>=#"+startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)+"# and doTime<=#"+endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)+"# order by doTime desc;";
             return DAHelper.getDvBySql(sql);
         }
         /// <summary>
@@ -565,7 +566,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static bool  logDelByDate(DateTime startDate)
         {
-            string sql="delete from tbLog where doTime<#"+startDate.ToString("yyyy/MM/dd HH:mm:ss")+"#;";
+            string sql="delete from tbLog where doTime<#"+startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)+"#;";
             DAHelper.execNonQuery(sql);
             return true;
         }
@@ -590,7 +591,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static DataView delLogGetByDate(DateTime beginDate)
         {
-            string sql="select * from tbDelLog where delTime>=#"+beginDate.ToString("yyyy/MM/dd HH:mm:ss")+"#;";
+            string sql="select * from tbDelLog where delTime>=#"+beginDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)+"#;";
             return DAHelper.getDvBySql(sql);
         }
         #endregion
@@ -607,7 +608,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static bool moneyInAdd(string name,string rate,string ab,string updateTime)
         {
-            int sortNo=(int)DAHelper.execScalar("select max(sortNo) from tbMoneyType;");
+            int sortNo=DAHelper.execScalar("select max(sortNo) from tbMoneyType;") as int? ?? 0;
             sortNo++;
             string sql="insert into tbMoneyType (MoneyName,Rate,sortNO,ab,updateTime) values ("
                 +name+","+rate+","+sortNo.ToString()+","+ab+","+updateTime+");";
@@ -621,12 +622,12 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static bool cateInAdd(string[] c,string parentId)
         {
-            int sortNo=(int)DAHelper.execScalar("select max(sortNo) from tbCateInOut;");
+            int sortNo=DAHelper.execScalar("select max(sortNo) from tbCateInOut;") as int? ?? 0;
             sortNo++;
           
             string sql="insert into tbCateInOut (cateId,cateName,parentId,cateType,cateLevel,remark,sortNO,createTime,updateTime) values ("
                 +c[0]+","+c[1]+","+parentId+","+c[3]+","+c[4]+","+c[5]
-                +","+ sortNo.ToString()+","+c[6]+","+c[7]
+                +","+ sortNo.ToString(CultureInfo.InvariantCulture)+","+c[6]+","+c[7]
                 +");";
             return DAHelper.execNonQuery(sql)==1;
         }
@@ -638,7 +639,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static bool perOrgInAdd(string[] c)
         {
-            int sortNo=(int)DAHelper.execScalar("select max(sortNo) from tbPerOrg;");
+            int sortNo=DAHelper.execScalar("select max(sortNo) from tbPerOrg;") as int? ?? 0;
             sortNo++;
             string sql="insert into tbPerOrg (PerOrgID,PerOrgName,PerOrgType,remark,sortNO,createTime,updateTime) values ("
                 +c[0]+","+c[1]+","+c[2]+ "," +c[3]+ "," +sortNo.ToString() 
@@ -736,7 +737,7 @@ namespace Selvetix.Finance.DataAccess
             {
                 sqlList.Add("update tbAccount set balance=balance+" + c[5] + ","
                     + (c[9] == string.Empty ? "" : "total=total+" + c[9] + ",")
-                    + "updateTime=" + c[17] + " where accId=" + c[1] + ";");
+                    + "updateTime=" + c[17] + " where accId=" + accId + ";");
             }
             else
             {
@@ -775,31 +776,31 @@ namespace Selvetix.Finance.DataAccess
             +",recOutDef="+(c[8]==string.Empty?"null" : c[8])
             +",Quantity="+(c[9]==string.Empty?"null":c[9])
             +",OccuDate="+c[10]+",OccuPerID="+occuPerId+",remark="+c[15]+",updateTime="+c[17]+",recType="+c[18]+" where recordId=" +c[0]+";");
-        sqlList.AddRange(getAccEditSqlByIn(oldRec,c));
+        sqlList.AddRange(getAccEditSqlByIn(oldRec,c,accId));
         string str;
         return DAHelper.cusSqlListWithTran(sqlList,out str)==1;
     }
 
-    private static List<string> getAccEditSqlByIn(RecordInfo oldRec,string[] newRec)
+    private static List<string> getAccEditSqlByIn(RecordInfo oldRec,string[] newRec,string accId)
     {
         string oldAccId=oldRec.AccID;
-        string recIn=oldRec.RecIn==null?"":oldRec.RecIn.ToString();
+        string recIn=oldRec.RecIn==null?"":oldRec.RecIn.Value.ToString(CultureInfo.InvariantCulture);
         List<string> sqlList=new List<string>();
         string oldQ=oldRec.Quantity==null?"":oldRec.Quantity.ToString();
-        if(oldAccId==newRec[1].Remove(newRec[1].Length-1).Remove(0,1))
+        if(oldAccId==accId.Remove(accId.Length-1).Remove(0,1))
         {
-            decimal cutBalance=recIn!=string.Empty?decimal.Parse(newRec[5])-decimal.Parse(recIn):decimal.Parse(newRec[7])-oldRec.RecOut.Value;
+            decimal cutBalance=recIn!=string.Empty?decimal.Parse(newRec[5],CultureInfo.InvariantCulture)-decimal.Parse(recIn,CultureInfo.InvariantCulture):decimal.Parse(newRec[7],CultureInfo.InvariantCulture)-oldRec.RecOut.Value;
             if(recIn!=string.Empty)
             {
-                sqlList.Add("update tbAccount set balance=balance+"+cutBalance.ToString()+","
-                    +(oldQ==string.Empty?"":"total=total+"+((int.Parse(newRec[9])-int.Parse(oldQ)).ToString())+",")+"updateTime=now() where accId='"+oldAccId+"';");
+                sqlList.Add("update tbAccount set balance=balance+"+cutBalance.ToString(CultureInfo.InvariantCulture)+","
+                    +(oldQ==string.Empty?"":"total=total+"+((int.Parse(newRec[9])-int.Parse(oldQ)).ToString(CultureInfo.InvariantCulture))+",")+"updateTime=now() where accId='"+oldAccId+"';");
                         
 
             }
             else
             {
-                sqlList.Add("update tbAccount set balance=balance-"+cutBalance.ToString()+","
-                    +(oldQ==string.Empty?"":"total=total-"+((int.Parse(newRec[9])-int.Parse(oldQ)).ToString())+",")+"updateTime=now() where accId='"+oldAccId+"';");
+                sqlList.Add("update tbAccount set balance=balance-"+cutBalance.ToString(CultureInfo.InvariantCulture)+","
+                    +(oldQ==string.Empty?"":"total=total-"+((int.Parse(newRec[9])-int.Parse(oldQ)).ToString(CultureInfo.InvariantCulture))+",")+"updateTime=now() where accId='"+oldAccId+"';");
 			
             }
                     
@@ -812,17 +813,17 @@ namespace Selvetix.Finance.DataAccess
                     +(oldQ==string.Empty?"":"total=total-"+oldQ+",")
                     +"updateTime=now() where accId='"+oldAccId+"';");
                 sqlList.Add("update tbAccount set balance=balance+"+newRec[5]+","
-                    +(oldQ==string.Empty?"":"total=total+"+newRec[9]+",")
-                    +"updateTime=now() where accId="+newRec[1]+";");
+                    +(oldQ==string.Empty?"":"total=total+"+(newRec[9]==string.Empty?"0":newRec[9])+",")
+                    +"updateTime=now() where accId="+accId+";");
                         
 
             }
             else
             {
-                sqlList.Add("update tbAccount set balance=balance+"+oldRec.RecOut+","
+                sqlList.Add("update tbAccount set balance=balance+"+Convert.ToString(oldRec.RecOut,CultureInfo.InvariantCulture)+","
                     +(oldQ==string.Empty?"":"total=total+"+oldQ+",")+"updateTime=now() where accId='"+oldAccId+"';");
                 sqlList.Add("update tbAccount set balance=balance-"+newRec[7]+","
-                    +(oldQ==string.Empty?"":"total=total-"+newRec[9]+",")+"updateTime=now() where accId="+newRec[1]+";");
+                    +(oldQ==string.Empty?"":"total=total-"+(newRec[9]==string.Empty?"0":newRec[9])+",")+"updateTime=now() where accId="+accId+";");
 			
             }
         }
@@ -838,18 +839,20 @@ namespace Selvetix.Finance.DataAccess
     {
         List<string> sqlList =new List<string>();
         RecordInfo oldRec=RecordDAL.getByID(c[2].Substring(1,c[2].Length-2));
+        if(oldRec==null)
+            return false;
         string strTotal=oldRec.Quantity==null?"":"total=total+("+(oldRec.RecIn!=null?"-":"")+oldRec.Quantity.Value.ToString()+"),";
 
         if(oldRec.RecIn!=null)
         {
             sqlList.Add("update tbAccount set Balance=Balance-"+
-                oldRec.RecIn.Value.ToString()+","
+                oldRec.RecIn.Value.ToString(CultureInfo.InvariantCulture)+","
                 +strTotal+ "updateTime=now() where accId='"+oldRec.AccID+"';");
         }
         else
         {
             sqlList.Add("update tbAccount set Balance=Balance+"+
-                oldRec.RecOut.Value.ToString()
+                oldRec.RecOut.Value.ToString(CultureInfo.InvariantCulture)
                 +","+strTotal+ "updateTime=now() where accId='"+oldRec.AccID+"';");
             
         }
@@ -934,29 +937,34 @@ namespace Selvetix.Finance.DataAccess
         System.Data.OleDb.OleDbDataReader odr=DAHelper.getDatareader(strSql);
         decimal sumBalance=0;
         int sumQuantity=0;
-        while(odr.Read())
+        try
         {
-            if(odr.IsDBNull(1))
+            while(odr.Read())
             {
-                sumBalance-=odr.GetDecimal(2);
-                if(isInv)
-                    sumQuantity-=odr.GetInt32(3);
-            }
-            else
-            {
-                sumBalance+=odr.GetDecimal(1);
-                if(isInv)
-                    sumQuantity+=odr.GetInt32(3);
-            }
-            string execSql="update tbRecord set accBalance="+sumBalance.ToString()
-                +(isInv?",accQuantity="+sumQuantity:"")+" where recordId='"+sqlEsc(odr.GetString(0))+"';";
-            if(DAHelper.execNonQuery(execSql)!=1)
-            {
-                odr.Close();
-                return false;
+                if(odr.IsDBNull(1))
+                {
+                    sumBalance-=odr.GetDecimal(2);
+                    if(isInv&&!odr.IsDBNull(3))
+                        sumQuantity-=odr.GetInt32(3);
+                }
+                else
+                {
+                    sumBalance+=odr.GetDecimal(1);
+                    if(isInv&&!odr.IsDBNull(3))
+                        sumQuantity+=odr.GetInt32(3);
+                }
+                string execSql="update tbRecord set accBalance="+sumBalance.ToString(CultureInfo.InvariantCulture)
+                    +(isInv?",accQuantity="+sumQuantity.ToString(CultureInfo.InvariantCulture):"")+" where recordId='"+sqlEsc(odr.GetString(0))+"';";
+                if(DAHelper.execNonQuery(execSql)!=1)
+                {
+                    return false;
+                }
             }
         }
-        odr.Close();
+        finally
+        {
+            odr.Close();
+        }
         return true;
     }
     
@@ -992,7 +1000,7 @@ namespace Selvetix.Finance.DataAccess
             return true;
         List<string> sqlList=new List<string>();
         sqlList.Add("alter table [tbPlan] add column [lastBuildTime] datetime ;");
-        sqlList.Add("update [tbPlan] set [lastBuildTime]='"+lastBuildTime.ToString("yyyy-MM-dd HH:mm:ss")+"';");
+        sqlList.Add("update [tbPlan] set [lastBuildTime]='"+lastBuildTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)+"';");
 			
 	
       

@@ -81,7 +81,16 @@ namespace Selvetix.Finance.DataAccess
             }
 
             comm.CommandText = sqlStr;
-            return comm.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+            try
+            {
+                return comm.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                // No reader is handed back to close it, so the connection is closed here.
+                conn.Close();
+                throw;
+            }
         }
 
         public static object execScalar(string sqlStr)

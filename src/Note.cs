@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 
 namespace Selvetix.Finance.DataAccess
 {
@@ -18,7 +19,7 @@ namespace Selvetix.Finance.DataAccess
         public static int saveNote(DateTime date, string body, string noteText,bool isAwoke)
         {
             noteText = noteText.Trim();
-            string sql = "select noteDate from tbNote where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00") + "#;";
+            string sql = "select noteDate from tbNote where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture) + "#;";
             object o = DAHelper.execScalar(sql);
             if (string.IsNullOrEmpty(noteText))
             {
@@ -27,7 +28,7 @@ namespace Selvetix.Finance.DataAccess
                     return -5;//未找到
                 else
                 {
-                    sql = "delete from tbNote where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00") + "#;";
+                    sql = "delete from tbNote where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture) + "#;";
                     if (DAHelper.execNonQuery(sql) != 1)
                         return -3;
                     return 3;
@@ -37,7 +38,7 @@ namespace Selvetix.Finance.DataAccess
             if (o == null)
             {
                 //不存在，新增
-                sql = "insert into tbNote(noteDate,body,noteText,awoke) values('" + date.ToString("yyyy/MM/dd 00:00:00")
+                sql = "insert into tbNote(noteDate,body,noteText,awoke) values('" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture)
                     + "',?,'" + noteText.Replace("'", "''") + "'," + isAwoke.ToString() + ");";
                 if (DAHelper.execNonQuery(sql,body)!=1)
                     return -1;
@@ -47,7 +48,7 @@ namespace Selvetix.Finance.DataAccess
             {
                 //更新
                 sql = "update tbNote set body=?,noteText='" + noteText.Replace("'", "''") + "',awoke=" + isAwoke.ToString()
-                    + " where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00") + "#;";
+                    + " where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture) + "#;";
                 if (DAHelper.execNonQuery(sql,body) != 1)
                     return -2;
                 return 2;
@@ -61,7 +62,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static bool delNoteOne(DateTime date)
         {
-            string sql = "delete from tbNote where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00") + "#;";
+            string sql = "delete from tbNote where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture) + "#;";
             return DAHelper.execNonQuery(sql) == 1;
         }
 
@@ -72,7 +73,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static DataRowView getNoteByDate(DateTime date)
         {
-            string sql = "select * from tbNote where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00") + "#;";
+            string sql = "select * from tbNote where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture) + "#;";
             return DAHelper.getRowBySql(sql);
         }
 
@@ -85,7 +86,7 @@ namespace Selvetix.Finance.DataAccess
         public static bool setAwoke(DateTime date, bool isAwoke)
         {
             string sql = "update tbNote set awoke=" + isAwoke.ToString()
-                + " where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00") + "#;";
+                + " where noteDate=#" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture) + "#;";
             return DAHelper.execNonQuery(sql) == 1;
         }
 
@@ -159,7 +160,7 @@ namespace Selvetix.Finance.DataAccess
         public static DataView getAwokeByDate(DateTime date)
         {
             string sql = "select noteDate,noteText from tbNote where awoke"
-                + " and noteDate<=#" + date.ToString("yyyy/MM/dd 00:00:00")
+                + " and noteDate<=#" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture)
                 + "# order by noteDate asc;";
             DataView dv = DAHelper.getDvBySql(sql);
             return dv;
@@ -173,7 +174,7 @@ namespace Selvetix.Finance.DataAccess
         public static bool setNoteAwokeNo(DateTime date)
         {
             string sql = "update tbNote set awoke=false where noteDate=#"
-                + date.ToString("yyyy/MM/dd 00:00:00") + "#;";
+                + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture) + "#;";
             return DAHelper.execNonQuery(sql) == 1;
         }
     }

@@ -37,11 +37,11 @@ namespace Selvetix.Finance.DataAccess
         {
             planId = DAHelper.getID();//业务逻辑层无法分配ID，只能这里分配
             string sql = "insert into tbPlan (PlanID,PlanName,PlanType,remark,Freq,BeginDate,EndDate,doTimes,AutoDo,PlanMoney,CateID,OccuPerID,AccMainID,AccOutID,pRecType,lastBuildTime) values ('"
-                + planId + "','" + escText(p.Name) + "'," + p.PlanType + ",'" + escText(p.Remark) + "','" + p.Freq + "','" + p.BeginDate.ToString("yyyy/MM/dd HH:mm:ss")
-                + "'," + ((p.EndDate == null) ? "null" : ("'" + p.EndDate.Value.ToString("yyyy/MM/dd HH:mm:ss") + "'"))
-                + "," + p.DoTimes + "," + p.IsAutoDo + "," + p.Money + ",'" + p.CateID + "','"
+                + planId + "','" + escText(p.Name) + "'," + p.PlanType + ",'" + escText(p.Remark) + "','" + p.Freq + "','" + p.BeginDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+                + "'," + ((p.EndDate == null) ? "null" : ("'" + p.EndDate.Value.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"))
+                + "," + p.DoTimes.ToString(CultureInfo.InvariantCulture) + "," + p.IsAutoDo + "," + p.Money.ToString(CultureInfo.InvariantCulture) + ",'" + p.CateID + "','"
                 + p.OccuPerID + "','" + p.AccMainID + "','" + p.AccOutID + "'," + p.PRecType+",'"
-                + p.LastBuildTime.ToString("yyyy/MM/dd HH:mm:ss")+"');";
+                + p.LastBuildTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)+"');";
             return sql;
         }
 
@@ -142,7 +142,7 @@ namespace Selvetix.Finance.DataAccess
         /// <returns></returns>
         public static bool setPlanLastBuildTime(string planId, DateTime lastBuildTime)
         {
-            string sql = "update tbPlan set lastBuildTime='" + lastBuildTime.ToString("yyyy/MM/dd HH:mm:ss") + "' where planId='" + planId + "';";
+            string sql = "update tbPlan set lastBuildTime='" + lastBuildTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "' where planId='" + planId + "';";
             return DAHelper.execNonQuery(sql) == 1;
         }
 
@@ -155,9 +155,9 @@ namespace Selvetix.Finance.DataAccess
         public static bool editPlan(PlanInfo p,bool isRe)
         {
             List<string> sqlList = new List<string>();
-            sqlList.Add("update tbPlan set PlanName='" + escText(p.Name) + "',remark='" + escText(p.Remark) + "',Freq='" + p.Freq + "',BeginDate='" + p.BeginDate.ToString("yyyy/MM/dd HH:mm:ss")
-                + "',EndDate=" + ((p.EndDate == null) ? "null" : ("'" + p.EndDate.Value.ToString("yyyy/MM/dd HH:mm:ss") + "'"))
-                + ",doTimes=" + p.DoTimes + ",AutoDo=" + p.IsAutoDo + ",PlanMoney=" + p.Money
+            sqlList.Add("update tbPlan set PlanName='" + escText(p.Name) + "',remark='" + escText(p.Remark) + "',Freq='" + p.Freq + "',BeginDate='" + p.BeginDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+                + "',EndDate=" + ((p.EndDate == null) ? "null" : ("'" + p.EndDate.Value.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"))
+                + ",doTimes=" + p.DoTimes.ToString(CultureInfo.InvariantCulture) + ",AutoDo=" + p.IsAutoDo + ",PlanMoney=" + p.Money.ToString(CultureInfo.InvariantCulture)
                 + ",CateID='" + p.CateID + "',OccuPerID='" + p.OccuPerID + "',AccMainID='" + p.AccMainID 
                 + "',AccOutID='" + p.AccOutID + "',pRecType=" + p.PRecType 
                 + ",updateTime=now() where planId='" + p.PlanID + "';");
@@ -189,7 +189,7 @@ namespace Selvetix.Finance.DataAccess
             string id = DAHelper.getID();
             List<string> sqlList = new List<string>();
             sqlList.Add("insert into tbPlanItem (planItemId,planID,doDate,isDo) values ('"
-                + id + "','" + planId + "','" + doDate.ToShortDateString() + "'," + isDo + ");");
+                + id + "','" + planId + "','" + doDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + "'," + isDo + ");");
             sqlList.Add("update tbPlan set doSum=doSum+1 where planId='" + planId + "';");
             string error;
             if (DAHelper.cusSqlListWithTran(sqlList, out error) != 1)
@@ -217,7 +217,7 @@ namespace Selvetix.Finance.DataAccess
         public static bool hasPlanItemByDate(string planId, DateTime date)
         {
             string sql = "select count(*) from tbPlanItem where planId='" + planId + "' and doDate=#"
-                + date.ToShortDateString() + "#;";
+                + date.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + "#;";
             int count = int.Parse(DAHelper.execScalar(sql).ToString());
             return count > 0;
         }

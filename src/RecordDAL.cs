@@ -139,7 +139,7 @@ namespace Selvetix.Finance.DataAccess
 		{
 			List<string> bigRecPay = new List<string>(getTransferOutAccSql(outRec));
 			bigRecPay.AddRange(getAddSqlStr(bigAssetsRec));
-			bigRecPay.Add("update tbAccount set Balance=balance+" + bigAssetsRec.RecIn.ToString()
+			bigRecPay.Add("update tbAccount set Balance=balance+" + Convert.ToString(bigAssetsRec.RecIn, CultureInfo.InvariantCulture)
 				+ ",UpdateTime=Now() where accId='" + bigAssetsRec.AccID + "';");
 			int count = DAHelper.cusSqlListWithTran(bigRecPay, out msg);
 			return count == 1;
@@ -174,7 +174,7 @@ namespace Selvetix.Finance.DataAccess
 		{
 			List<string> investIn = new List<string>(getTransferOutAccSql(outRec));
             investIn.AddRange(getAddSqlStr(investRec));
-			investIn.Add("update tbAccount set Balance=Balance+" + investRec.RecIn.ToString()
+			investIn.Add("update tbAccount set Balance=Balance+" + Convert.ToString(investRec.RecIn, CultureInfo.InvariantCulture)
 			             +",total=total+"+investRec.Quantity.ToString()
                          + ",updateTime=now() where accId='" + investRec.AccID + "';");
             int count = DAHelper.cusSqlListWithTran(investIn, out msg);
@@ -192,7 +192,7 @@ namespace Selvetix.Finance.DataAccess
 		{
             List<string> investout = new List<string>(getTransferInAccSql(inRec));
             investout.AddRange(getAddSqlStr(investRec));
-            investout.Add("update tbAccount set Balance=Balance-" + investRec.RecOut.ToString()
+            investout.Add("update tbAccount set Balance=Balance-" + Convert.ToString(investRec.RecOut, CultureInfo.InvariantCulture)
                  + ",total=total-" + investRec.Quantity.ToString()
                 + ",updateTime=now() where accId='" + investRec.AccID + "';");
             if (isClose)
@@ -227,7 +227,7 @@ namespace Selvetix.Finance.DataAccess
 		{
             bool isOut = r.RecIn == null;
             bool isNoHasQuan = r.Quantity == null;
-            var recBalanceInfo = getAccBalanceForRecord(r.AccID, r.OccuDate.ToString("yyyy/MM/dd HH:mm:ss"));
+            var recBalanceInfo = getAccBalanceForRecord(r.AccID, r.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
             decimal recBalance = isOut ? recBalanceInfo[0] - (decimal)r.RecOut
                   : recBalanceInfo[0] + (decimal)r.RecIn;
 
@@ -238,24 +238,24 @@ namespace Selvetix.Finance.DataAccess
                 + (String.IsNullOrEmpty(r.CateID2) ? r.CateID1 : r.CateID2) + "','"
                 + r.CateID1 + "','"
                 + r.CateID2 + "',"
-                + (isOut ? "null" : r.RecIn.ToString())
-                + "," + (r.RecOut == null ? "null" : r.RecOut.ToString())
-                + "," + (r.RecInDef == null ? "null" : r.RecInDef.ToString()) + ","
-                + (r.RecOutDef == null ? "null" : r.RecOutDef.ToString()) + ","
+                + (isOut ? "null" : r.RecIn.Value.ToString(CultureInfo.InvariantCulture))
+                + "," + (r.RecOut == null ? "null" : r.RecOut.Value.ToString(CultureInfo.InvariantCulture))
+                + "," + (r.RecInDef == null ? "null" : r.RecInDef.Value.ToString(CultureInfo.InvariantCulture)) + ","
+                + (r.RecOutDef == null ? "null" : r.RecOutDef.Value.ToString(CultureInfo.InvariantCulture)) + ","
                 + (isNoHasQuan ? "null" : r.Quantity.ToString()) + ",'"
-                + r.OccuDate.ToString("yyyy/MM/dd HH:mm:ss") + "','"
+                + r.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "','"
                 + r.OccuPerID + "',"
                 + ((int)r.DoType).ToString("D") + ",'"
                 + r.DoID + "',"
                 + r.IsMain + ",'"
                 + toSqlText(r.Remark) + "',"
-                + recBalance.ToString() + ","
-                + (isNoHasQuan ? "null" : (isOut? ((int)recBalanceInfo[1] - r.Quantity.Value).ToString() : ((int)recBalanceInfo[1] + r.Quantity.Value).ToString())) + ","
+                + recBalance.ToString(CultureInfo.InvariantCulture) + ","
+                + (isNoHasQuan ? "null" : (isOut? ((int)recBalanceInfo[1] - r.Quantity.Value).ToString(CultureInfo.InvariantCulture) : ((int)recBalanceInfo[1] + r.Quantity.Value).ToString(CultureInfo.InvariantCulture))) + ","
                 + ((int)r.RecType).ToString("D") + ");");
             sqlstr.Add("update tbRecord set accBalance=accBalance"
-                + (isOut ? "-" + r.RecOut.ToString() : "+" + r.RecIn.ToString())
+                + (isOut ? "-" + r.RecOut.Value.ToString(CultureInfo.InvariantCulture) : "+" + r.RecIn.Value.ToString(CultureInfo.InvariantCulture))
                 + (isNoHasQuan ? "" : (",accQuantity=accQuantity" + (isOut ? "-" : "+") + r.Quantity.ToString()))
-                + " where accId='" + r.AccID + "' and occuDate>#" + r.OccuDate.ToString("yyyy/MM/dd HH:mm:ss")
+                + " where accId='" + r.AccID + "' and occuDate>#" + r.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
                 + "#;");
             return sqlstr;
 		}
@@ -269,7 +269,7 @@ namespace Selvetix.Finance.DataAccess
 		{
 			List<string> sql = new List<string>();
 			sql.AddRange(getAddSqlStr(inRec));
-			sql.Add("update tbAccount set Balance=Balance+" + inRec.RecIn
+			sql.Add("update tbAccount set Balance=Balance+" + Convert.ToString(inRec.RecIn, CultureInfo.InvariantCulture)
 				+ ",updateTime=now() where accId='" + inRec.AccID + "';");
 			return sql;
 
@@ -284,7 +284,7 @@ namespace Selvetix.Finance.DataAccess
 		{
 			List<string> sql = new List<string>();
 			sql.AddRange(getAddSqlStr(outRec));
-			sql.Add("update tbAccount set Balance=Balance-" + outRec.RecOut
+			sql.Add("update tbAccount set Balance=Balance-" + Convert.ToString(outRec.RecOut, CultureInfo.InvariantCulture)
 				+ ",updateTime=now() where accId='" + outRec.AccID + "';");
 			return sql;
 		}
@@ -301,8 +301,8 @@ namespace Selvetix.Finance.DataAccess
 		public static DataView getRecByAccAndDate(string accId, DateTime[] _date)
 		{ 
 			string sql="select * from tbRecord where  accId='" + toSqlText(accId) + "' and OccuDate>=#"
-				+ _date[0].ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#"
-				+ _date[1].ToString("yyyy/MM/dd HH:mm:ss") + "# ;";
+				+ _date[0].ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#"
+				+ _date[1].ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# ;";
 			return DAHelper.getDvBySql(sql);
 		}
 
@@ -315,7 +315,7 @@ namespace Selvetix.Finance.DataAccess
 		public static decimal[] getAccBalanceForRecord(string accId, string dateStr)
 		{
 			string sql = "select top 1 accBalance,accQuantity from tbRecord where  accId='"
-				+ toSqlText(accId) + "' and OccuDate<=#" + DateTime.Parse(dateStr).ToString("yyyy/MM/dd HH:mm:ss")
+				+ toSqlText(accId) + "' and OccuDate<=#" + DateTime.Parse(dateStr).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 				+ "# order by occuDate desc,createTime desc;";
 			DataRowView r = DAHelper.getRowBySql(sql);
             decimal[] rslt = new decimal[] { 0, 0 };
@@ -342,9 +342,9 @@ namespace Selvetix.Finance.DataAccess
 		public static decimal[] getAccBalanceForRecord(string recId,string accId, string dateStr,string cTime)
 		{
 			string sql = "select top 1 accBalance,accQuantity from tbRecord where  accId='"
-				+ toSqlText(accId) + "'and recordId<>'"+toSqlText(recId)+"' and (OccuDate<#" + DateTime.Parse(dateStr).ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# or (occuDate=#" + DateTime.Parse(dateStr).ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and createTime<=#" + DateTime.Parse(cTime).ToString("yyyy/MM/dd HH:mm:ss")
+				+ toSqlText(accId) + "'and recordId<>'"+toSqlText(recId)+"' and (OccuDate<#" + DateTime.Parse(dateStr).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# or (occuDate=#" + DateTime.Parse(dateStr).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and createTime<=#" + DateTime.Parse(cTime).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 				+ "#)) order by occuDate desc,createTime desc;";
 			DataRowView r = DAHelper.getRowBySql(sql);
 			decimal[] rslt = new decimal[] { 0, 0 };
@@ -373,8 +373,8 @@ namespace Selvetix.Finance.DataAccess
         {
 			string sql = "select s.*,c.cateName from tbCateInout as c inner join"
 				+ "(select recordId,cateId,recIn,recOut,quantity,occuDate,accBalance,accQuantity,occuPerID,r.Remark,r.createTime,p.perOrgName from tbRecord r left join tbPerOrg p  "
-				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# "
+				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# "
                 + (recType=="all"? "" : " and recType="+toSqlNumber(recType))
 				+ (accId == string.Empty ? "" : (" and r.accId='" + toSqlText(accId) + "' "))
 				+ ") as s on c.cateID=s.cateID  order by occuDate asc,s.createTime asc;";
@@ -392,8 +392,8 @@ namespace Selvetix.Finance.DataAccess
 		{
 			string sql = "select s.*,c.cateName from tbCateInout as c inner join"
 				+ "(select r.accId,recordId,cateId,recIn,recOut,quantity,occuDate,occuPerID,r.Remark,r.createTime  from tbRecord r left join tbAccount a  "
-				+ "on r.accId=a.accId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# "
+				+ "on r.accId=a.accId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# "
 				+ (accId == string.Empty ? " and a.accType=51 " : (" and r.accId='" + toSqlText(accId) + "' "))
 				+ ") as s on c.cateID=s.cateID  order by occuDate asc;";
 			return DAHelper.getDvBySql(sql);
@@ -407,7 +407,7 @@ namespace Selvetix.Finance.DataAccess
 		public static DataView getRecByDateForUpdateTime(DateTime lastUpdateTime)
 		{
             string sql = "select * from tbRecord where updateTime>=#"
-                + lastUpdateTime.ToString("yyyy/MM/dd HH:mm:ss") + "#;";
+                + lastUpdateTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "#;";
             return DAHelper.getDvBySql(sql);
 		}
 
@@ -425,9 +425,9 @@ namespace Selvetix.Finance.DataAccess
 			string sql = "select s.*,c.cateName from tbCateInout as c inner join"
 				+ "(select recordId,accId,cateId,quantity,recIndef as recIn,recOutDef as recOut,"
 				+ "occuDate,occuPerID,r.Remark,p.perOrgName,r.createTime from tbRecord r left join tbPerOrg p  "
-				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
+				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 				+ "#"
-				+ " and occuDate<=#"+endDate.ToString("yyyy/MM/dd HH:mm:ss")
+				+ " and occuDate<=#"+endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 				+ "#" + (perId == "all" ? "" : (" and occuPerId='" + toSqlText(perId) + "'"))
 				+ (recType == "all" ? "" : (" and recType=" + toSqlNumber(recType)))
 				+(accId==string.Empty ? "" : (" and accId='"+toSqlText(accId)+"'"))
@@ -448,8 +448,8 @@ namespace Selvetix.Finance.DataAccess
 			string sql = "select s.*,c.cateName from tbCateInout as c inner join"
 				+ "(select recordId,accId,cateId,quantity,recIndef as recIn,recOutDef as recOut,"
 				+ "occuDate,occuPerID,r.Remark,p.perOrgName,r.createTime from tbRecord r left join tbPerOrg p  "
-				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss")
+				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 				+"# "
 				+ (perId == "all" ? "" : (" and occuPerId='" + toSqlText(perId) + "'"))
                 + (isIncDebt ? "":" and cateId<>'-41' and cateId<>'-45' and cateId<>'-51' and cateId<>'-53' ")
@@ -473,8 +473,8 @@ namespace Selvetix.Finance.DataAccess
 				" tbRecord r,tbAccount a,tbCateInout  c  where a.accId=r.accId and r.cateID=c.cateId  " +
 				"and a.accType="+toSqlNumber(accType) 
 				+(recType=="all" ? "":(" and recType="+toSqlNumber(recType)))
-				+"  and OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# )" +
+				+"  and OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# )" +
 				" AS s left join tbPerOrg AS p ON s.occuPerID=p.perOrgId order by occudate asc ,  s.createTime asc;";
 				
           return DAHelper.getDvBySql(sql);
@@ -496,8 +496,8 @@ namespace Selvetix.Finance.DataAccess
 				+ "(select recordId,cateId,quantity,recIndef as recIn,recOutDef as recOut,"
 				+ "occuDate,occuPerID,r.Remark,p.perOrgName,r.createTime from tbRecord r left join tbPerOrg p  "
 				+ "on r.occuPerID=p.perOrgId where " + (isLevOne ? "r.cateId1" : "r.cateId2")
-				+"='" + toSqlText(cateId) + "' and OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss")
+				+"='" + toSqlText(cateId) + "' and OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 				+ "# " + (recType == "all" ? "" : (" and recType=" + toSqlNumber(recType)))
 				+ (perId == "all" ? "" : " and r.occuperId='"+toSqlText(perId)+"'")
 				+ ") as s on c.cateID=s.cateID order by occuDate asc,s.createTime asc;";
@@ -519,8 +519,8 @@ namespace Selvetix.Finance.DataAccess
 				+ "(select recordId,cateId,quantity,recIn, recOut,"
 				+ "occuDate,occuPerID,r.Remark,p.perOrgName,r.createTime from tbRecord r left join tbPerOrg p  "
 				+ "on r.occuPerID=p.perOrgId where " + (isLevOne ? "r.cateId1" : "r.cateId2")
-				+"='" + toSqlText(cateId) + "' and OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss")
+				+"='" + toSqlText(cateId) + "' and OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 				+ "# and accId='"+toSqlText(accId)+"') as s on c.cateID=s.cateID order by occuDate asc,s.createTime asc;";
 			return DAHelper.getDvBySql(sql);
 		}
@@ -538,8 +538,8 @@ namespace Selvetix.Finance.DataAccess
             sbSql.Append("(select accId,recordId,cateId,quantity,");
             sbSql.Append(isAllAcc ? "recIn,recOut," : "recIndef as recIn,recOutDef as recOut,");
             sbSql.Append("occuDate,accBalance,occuPerID,r.Remark,p.perOrgName,r.createTime from tbRecord r left join tbPerOrg p  ");
-			sbSql.Append("on r.occuPerID=p.perOrgId where  OccuDate>=#" + sea.StartDate.ToString("yyyy/MM/dd HH:mm:ss"));
-            sbSql.Append("# and occuDate<=#" + sea.EndDate.ToString("yyyy/MM/dd HH:mm:ss") + "# ");
+			sbSql.Append("on r.occuPerID=p.perOrgId where  OccuDate>=#" + sea.StartDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
+            sbSql.Append("# and occuDate<=#" + sea.EndDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# ");
             if (sea.PerId != "all")
             {
                 sbSql.Append(" and occuPerId='" + toSqlText(sea.PerId) + "' ");
@@ -594,8 +594,8 @@ namespace Selvetix.Finance.DataAccess
 			string sql = "select s.*,c.cateName from tbCateInout as c inner join"
 				+ "(select recordId,cateId,quantity,recIndef as recIn,recOutDef as recOut,"
 				+ "occuDate,occuPerID,r.Remark,p.perOrgName,r.createTime from tbRecord r left join tbPerOrg p  "
-				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# "
+				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# "
 				+ (perId == "all" ? "" : (" and r.occuperId='" + toSqlText(perId) + "'"))
 				+ (isIncDebt ? "" : " and cateId<>'-41' and cateId<>'-45' and cateId<>'-51' and cateId<>'-53' ")
 				+ (recType == "all" ? "" : (" and recType=" + toSqlNumber(recType)))
@@ -619,8 +619,8 @@ namespace Selvetix.Finance.DataAccess
 			string sql = "select s.*,c.cateName from tbCateInout as c inner join"
 				+ "(select recordId,cateId,quantity,recIndef as recIn,recOutDef as recOut,"
 				+ "occuDate,occuPerID,r.Remark,p.perOrgName,r.createTime from tbRecord r left join tbPerOrg p  "
-				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# "
+				+ "on r.occuPerID=p.perOrgId where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+				+ "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# "
 				+ (perId == "all" ? " and cateId<>'-205' and cateId<>'-206' " : (" and r.occuperId='" + toSqlText(perId) + "'"))
 				+ (recType == "all" ? "" : (" and recType=" + toSqlNumber(recType)))
 				+ ") as s on c.cateID=s.cateID where "
@@ -642,8 +642,8 @@ namespace Selvetix.Finance.DataAccess
 		{
             string sql = "select recordId,r.cateId,quantity,recIn,recOut,"
                 + "occuDate,occuPerID,r.Remark,r.createTime,c.cateName from tbCateInout as c inner join   tbRecord as r "
-                + "on c.cateId=r.cateId   where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss")
-                + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss")
+                + "on c.cateId=r.cateId   where  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+                + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
                 + "# and accId='" + toSqlText(accId) + (isIn == "all" ? "' " : "' and  " + (isIn == "in" ? "recIn is not null " : "recOut is not null ")) 
                 + " order by occuDate asc,r.createTime asc;";
             return DAHelper.getDvBySql(sql);
@@ -751,17 +751,17 @@ namespace Selvetix.Finance.DataAccess
                 DataRowView r2 = oldView[1];
                 if (isDebt)
                 {
-                    sqlstr.Add("update tbAccount set balance=balance-" + r2["recIn"].ToString()
+                    sqlstr.Add("update tbAccount set balance=balance-" + Convert.ToString(r2["recIn"], CultureInfo.InvariantCulture)
                     + ",updateTime=now() where accId='" + r2["accId"].ToString() + "';");
                 }
                 else
                 {
-                    sqlstr.Add("update tbAccount set balance=balance+" + r2["recOut"].ToString()
+                    sqlstr.Add("update tbAccount set balance=balance+" + Convert.ToString(r2["recOut"], CultureInfo.InvariantCulture)
                     + ",updateTime=now() where accId='" + r2["accId"].ToString() + "';");
                 }
                 sqlstr.Add("delete from tbRecord where recordId='" + r2["recordId"].ToString() + "'");
                 sqlstr.Add(getUpdateRecBalanceSQLForDel(r2["recIn"].ToString() != string.Empty, r2["Quantity"].ToString() == string.Empty,
-                    r2["RecIn"].ToString(), r2["recOut"].ToString(), r2["Quantity"].ToString(), r2["occuDate"].ToString(), r2["createTime"].ToString(), r2["accId"].ToString()));
+                    Convert.ToString(r2["RecIn"], CultureInfo.InvariantCulture), Convert.ToString(r2["recOut"], CultureInfo.InvariantCulture), r2["Quantity"].ToString(), r2["occuDate"].ToString(), r2["createTime"].ToString(), r2["accId"].ToString()));
             }
 			int count = DAHelper.cusSqlListWithTran(sqlstr, out msg);
 			return count == 1;
@@ -804,12 +804,24 @@ namespace Selvetix.Finance.DataAccess
 		private static List<string> getRecoutEditSql(DataRowView r, RecordInfo newRec)
 		{
 			List<string> sqlstr = new List<string>() ;
-            DAHelper.execNonQuery(getUpdateRecBalanceSQLForDel(r["recIn"].ToString() != string.Empty, r["Quantity"].ToString() == string.Empty,
-                r["RecIn"].ToString(), r["recOut"].ToString(), r["Quantity"].ToString(), r["occuDate"].ToString(), r["createTime"].ToString(), r["accId"].ToString()));
+            sqlstr.Add(getUpdateRecBalanceSQLForDel(r["recIn"].ToString() != string.Empty, r["Quantity"].ToString() == string.Empty,
+                Convert.ToString(r["RecIn"], CultureInfo.InvariantCulture), Convert.ToString(r["recOut"], CultureInfo.InvariantCulture), r["Quantity"].ToString(), r["occuDate"].ToString(), r["createTime"].ToString(), r["accId"].ToString()));
             
             bool isOut = newRec.RecIn == null;
 			bool isNoHasQuan = newRec.Quantity == null;
-			var recBalanceInfo = getAccBalanceForRecord(r["recordId"].ToString(), newRec.AccID, newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss"), r["createTime"].ToString());
+			var recBalanceInfo = getAccBalanceForRecord(r["recordId"].ToString(), newRec.AccID, newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture), r["createTime"].ToString());
+            // The old amount is taken off in the edit's transaction, after this read: a record read
+            // from between the old place and the new one still holds it, so it is taken off here.
+            DateTime oldDate = (DateTime)r["occuDate"], cTime = (DateTime)r["createTime"];
+            if (r["accId"].ToString() == newRec.AccID)
+                foreach (DataRowView p in getRecByAccAndDate(newRec.AccID, new DateTime[] { oldDate, newRec.OccuDate }))
+                    if (p["recordId"].ToString() != r["recordId"].ToString() && ((DateTime)p["occuDate"] > oldDate || (DateTime)p["createTime"] > cTime)
+                        && ((DateTime)p["occuDate"] < newRec.OccuDate || (DateTime)p["createTime"] <= cTime))
+                    {
+                        recBalanceInfo[0] -= r["recIn"] is DBNull ? -(decimal)r["recOut"] : (decimal)r["recIn"];
+                        recBalanceInfo[1] -= r["Quantity"] is DBNull ? 0 : (r["recIn"] is DBNull ? -1 : 1) * (int)r["Quantity"];
+                        break;
+                    }
             decimal recBalance = isOut ? recBalanceInfo[0] - (decimal)newRec.RecOut
                   : recBalanceInfo[0] + (decimal)newRec.RecIn;
 
@@ -817,23 +829,23 @@ namespace Selvetix.Finance.DataAccess
 				+ "',cateId='" + (String.IsNullOrEmpty(newRec.CateID2) ? newRec.CateID1 : newRec.CateID2)
 				+ "',cateId1='" + newRec.CateID1
 				+ "',cateId2='" + newRec.CateID2
-				+ "',recIn=" + (newRec.RecIn == null ? "null" : newRec.RecIn.ToString())
-				+ ",recOut=" + (newRec.RecOut == null ? "null" : newRec.RecOut.ToString())
-				+ ",recInDef=" + (newRec.RecInDef == null ? "null" : newRec.RecInDef.ToString())
-				+ ",recOutDef=" + (newRec.RecOutDef == null ? "null" : newRec.RecOutDef.ToString())
+				+ "',recIn=" + (newRec.RecIn == null ? "null" : newRec.RecIn.Value.ToString(CultureInfo.InvariantCulture))
+				+ ",recOut=" + (newRec.RecOut == null ? "null" : newRec.RecOut.Value.ToString(CultureInfo.InvariantCulture))
+				+ ",recInDef=" + (newRec.RecInDef == null ? "null" : newRec.RecInDef.Value.ToString(CultureInfo.InvariantCulture))
+				+ ",recOutDef=" + (newRec.RecOutDef == null ? "null" : newRec.RecOutDef.Value.ToString(CultureInfo.InvariantCulture))
 				+ ",recType=" + ((int)newRec.RecType).ToString("D")
 				+ ",Quantity=" + (newRec.Quantity == null ? "null" : newRec.Quantity.ToString())
-				+ ",OccuDate='" + newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss")
+				+ ",OccuDate='" + newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
 				+ "',OccuPerID='" + newRec.OccuPerID + "',remark='" + toSqlText(newRec.Remark)
-				+ "',updateTime=now(),accBalance=" + recBalance.ToString()
-				+ ",accQuantity=" + (isNoHasQuan ? "null" : (isOut ? ((int)recBalanceInfo[1] - newRec.Quantity.Value).ToString() : ((int)recBalanceInfo[1] + newRec.Quantity.Value).ToString()))
+				+ "',updateTime=now(),accBalance=" + recBalance.ToString(CultureInfo.InvariantCulture)
+				+ ",accQuantity=" + (isNoHasQuan ? "null" : (isOut ? ((int)recBalanceInfo[1] - newRec.Quantity.Value).ToString(CultureInfo.InvariantCulture) : ((int)recBalanceInfo[1] + newRec.Quantity.Value).ToString(CultureInfo.InvariantCulture)))
 				+ " where recordId='" + r["RecordID"].ToString()+"';");
 			sqlstr.Add("update tbRecord set accBalance=accBalance"
-                + (isOut ? "-" + newRec.RecOut.ToString() : "+" + newRec.RecIn.ToString())
+                + (isOut ? "-" + newRec.RecOut.Value.ToString(CultureInfo.InvariantCulture) : "+" + newRec.RecIn.Value.ToString(CultureInfo.InvariantCulture))
                 + (isNoHasQuan ? "" : (",accQuantity=accQuantity" + (isOut ? "-" : "+") + newRec.Quantity.ToString()))
-                + " where accId='" + newRec.AccID + "' and (occuDate>#" + newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss")
-                + "# or (occuDate=#" + newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss")
-                + "# and createTime>#" + ((DateTime)r["createTime"]).ToString("yyyy/MM/dd HH:mm:ss")
+                + " where accId='" + newRec.AccID + "' and (occuDate>#" + newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+                + "# or (occuDate=#" + newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+                + "# and createTime>#" + ((DateTime)r["createTime"]).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
                 + "#));");
 			return sqlstr;
 		}
@@ -847,26 +859,26 @@ namespace Selvetix.Finance.DataAccess
 		private static List<string> getAccEditSql(DataRowView r, RecordInfo newRec)
 		{
 			string oldAccId = r["AccID"].ToString();
-			string inBalance = r["RecIn"].ToString();
+			string inBalance = Convert.ToString(r["RecIn"], CultureInfo.InvariantCulture);
 			List<string> rslt = new List<string>();
             string quan = r["Quantity"].ToString();
 
             if (oldAccId == newRec.AccID)
             {
-                decimal dif = inBalance != string.Empty ? newRec.RecIn.Value - decimal.Parse(inBalance)
+                decimal dif = inBalance != string.Empty ? newRec.RecIn.Value - decimal.Parse(inBalance, CultureInfo.InvariantCulture)
                     : newRec.RecOut.Value - decimal.Parse(r["RecOut"].ToString());
                 if (inBalance != string.Empty)
                 {
-                    rslt.Add("update tbAccount set balance=balance+" + dif.ToString()
+                    rslt.Add("update tbAccount set balance=balance+" + dif.ToString(CultureInfo.InvariantCulture)
                         + "," + (quan == string.Empty ? ""
-                        : "total=total+" + (newRec.Quantity - int.Parse(quan)) + ",")
+                        : "total=total+" + Convert.ToString(newRec.Quantity - int.Parse(quan), CultureInfo.InvariantCulture) + ",")
                         + "updateTime=now() where accId='" + oldAccId + "';");
                 }
                 else
                 {
-                    rslt.Add("update tbAccount set balance=balance-" + dif.ToString()
+                    rslt.Add("update tbAccount set balance=balance-" + dif.ToString(CultureInfo.InvariantCulture)
                         + "," + (quan == string.Empty ? ""
-                        : "total=total-" + (newRec.Quantity - int.Parse(quan)) + ",")
+                        : "total=total-" + Convert.ToString(newRec.Quantity - int.Parse(quan), CultureInfo.InvariantCulture) + ",")
                         + "updateTime=now() where accId='" + oldAccId + "';");
                 }
             }
@@ -875,17 +887,17 @@ namespace Selvetix.Finance.DataAccess
 				rslt.Add("update tbAccount set balance=balance-" + inBalance
 					+ "," + (quan == string.Empty ? "" : ("total=total-" + quan + ","))
 					+ "updateTime=now() where accId='" + oldAccId + "';");
-				rslt.Add("update tbAccount set balance=balance+" + newRec.RecIn.ToString()
-					+ "," + (quan == string.Empty ? "" : ("total=total+" + newRec.Quantity.ToString() + ","))
+				rslt.Add("update tbAccount set balance=balance+" + Convert.ToString(newRec.RecIn, CultureInfo.InvariantCulture)
+					+ "," + (quan == string.Empty ? "" : ("total=total+" + newRec.Quantity.GetValueOrDefault().ToString() + ","))
 					+ "updateTime=now() where accId='" + newRec.AccID + "';");
 			}
 			else
 			{
-				rslt.Add("update tbAccount set balance=balance+" + r["RecOut"].ToString()
+				rslt.Add("update tbAccount set balance=balance+" + Convert.ToString(r["RecOut"], CultureInfo.InvariantCulture)
 					+ "," + (quan == string.Empty ? "" : ("total=total+" + quan + ","))
 					+ "updateTime=now() where accId='" + oldAccId + "';");
-				rslt.Add("update tbAccount set balance=balance-" + newRec.RecOut.ToString()
-					+ "," + (quan == string.Empty ? "" : ("total=total-" + newRec.Quantity.ToString() + ","))
+				rslt.Add("update tbAccount set balance=balance-" + Convert.ToString(newRec.RecOut, CultureInfo.InvariantCulture)
+					+ "," + (quan == string.Empty ? "" : ("total=total-" + newRec.Quantity.GetValueOrDefault().ToString() + ","))
 					+ "updateTime=now() where accId='" + newRec.AccID + "';");
 			}
 			return rslt;
@@ -922,7 +934,7 @@ namespace Selvetix.Finance.DataAccess
 				return null;
 			}
 			List<string> sqlstr = new List<string>() ;
-			string _in=r["recIn"].ToString();
+			string _in=Convert.ToString(r["recIn"], CultureInfo.InvariantCulture);
 			string accId = r["accId"].ToString();
 			string quan = r["quantity"].ToString();
 			bool isNoHasQuan=quan==string.Empty;
@@ -936,12 +948,12 @@ namespace Selvetix.Finance.DataAccess
 			}
 			else
 			{
-				sqlstr.Add("update tbAccount set Balance=Balance+" + r["recOut"].ToString() + ","
+				sqlstr.Add("update tbAccount set Balance=Balance+" + Convert.ToString(r["recOut"], CultureInfo.InvariantCulture) + ","
 					+ totalUpdateStr + "updateTime=now() where accId='" + accId + "';");
 			}
 			sqlstr.Add("delete from tbRecord where recordId='" + r["recordId"].ToString() + "';");
             sqlstr.Add(getUpdateRecBalanceSQLForDel(b1, isNoHasQuan,
-                _in, r["recOut"].ToString(), quan, r["occuDate"].ToString(), r["createTime"].ToString(), r["accId"].ToString()));
+                _in, Convert.ToString(r["recOut"], CultureInfo.InvariantCulture), quan, r["occuDate"].ToString(), r["createTime"].ToString(), r["accId"].ToString()));
 
 			return sqlstr;
 		}
@@ -952,13 +964,13 @@ namespace Selvetix.Finance.DataAccess
         private static string getUpdateRecBalanceSQLForDel(bool isIn, bool noHasQuan, string recIn, string recOut,
             string quantity, string occuDate, string createTime, string accId)
         {
-            string date = DateTime.Parse(occuDate).ToString("yyyy/MM/dd HH:mm:ss");
+            string date = DateTime.Parse(occuDate).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
             return "update tbRecord set accBalance=accBalance"
                 + (isIn ? "-" + recIn : "+" + recOut)
                 + (noHasQuan ? "" : (",accQuantity=accQuantity" + (isIn ? "-" : "+") + quantity))
                 + " where accId='" + accId
                 + "' and (occuDate>#" + date + "# or (occuDate=#" + date
-                + "#  and createTime>#" + DateTime.Parse(createTime).ToString("yyyy/MM/dd HH:mm:ss")
+                + "#  and createTime>#" + DateTime.Parse(createTime).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
                 + "#));";
         }
 

@@ -53,7 +53,7 @@ namespace Selvetix.Finance.DataAccess
             string perIDStatement = perID == "all" ? "" : " and OccuPerID='" + sqlText(perID) + "'";
             // Both date bounds are inclusive and compared to the second. An endDate at 00:00:00
             // therefore leaves out the rest of that day.
-            string sql = "SELECT sum(RecInDef) FROM tbRecord WHERE OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "#  and cateId<>'-205'" + perIDStatement + noClaimsDebt + " and cateId in (select cateId from tbCateInOut where cateType=1);";
+            string sql = "SELECT sum(RecInDef) FROM tbRecord WHERE OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "#  and cateId<>'-205'" + perIDStatement + noClaimsDebt + " and cateId in (select cateId from tbCateInOut where cateType=1);";
             // A sum over no matching rows is NULL. Its string form is empty, so the method returns
             // 0 rather than failing in Parse.
             string result = DAHelper.execScalar(sql).ToString();
@@ -69,7 +69,7 @@ namespace Selvetix.Finance.DataAccess
         public static decimal perOutStat(string perID, DateTime startDate, DateTime endDate)
         {
             string perIDStatement = perID == "all" ? "" : " and OccuPerID='" + sqlText(perID) + "'";
-            string sql = "SELECT sum(RecOutDef) FROM tbRecord WHERE OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "#  and cateId<>'-206' " + perIDStatement + noClaimsDebt + " and cateId in (select cateId from tbCateInOut where cateType=0);";
+            string sql = "SELECT sum(RecOutDef) FROM tbRecord WHERE OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "#  and cateId<>'-206' " + perIDStatement + noClaimsDebt + " and cateId in (select cateId from tbCateInOut where cateType=0);";
             string result = DAHelper.execScalar(sql).ToString();
             if (string.IsNullOrEmpty(result))
                 return 0;
@@ -83,7 +83,7 @@ namespace Selvetix.Finance.DataAccess
         {
             // Rows are grouped per person and per category triple. The left join keeps records
             // whose person has no tbPerOrg row, and for those perOrgName is null.
-            string sql = "select sum(RecoutDef) as outSum, sum(RecInDef) as inSum, cateId, cateId1,cateId2,r.occuPerId,p.perOrgName from (select d.* from TBRecord d inner join tbCateInOut c on d.cateId=c.cateId  where c.cateType<200  and c.cateId<>'-205' and c.cateId<>'-206' " + (isIncDebt?"":noClaimsDebt_c) + (recType == "all" ? "" : " and recType=" + sqlNumber(recType)) + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "#) as  r  left join tbPerOrg p  on r.occuPerID=p.perOrgId  group by r.occuperId,cateId,cateId1,cateId2,p.perOrgName;";
+            string sql = "select sum(RecoutDef) as outSum, sum(RecInDef) as inSum, cateId, cateId1,cateId2,r.occuPerId,p.perOrgName from (select d.* from TBRecord d inner join tbCateInOut c on d.cateId=c.cateId  where c.cateType<200  and c.cateId<>'-205' and c.cateId<>'-206' " + (isIncDebt?"":noClaimsDebt_c) + (recType == "all" ? "" : " and recType=" + sqlNumber(recType)) + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "#) as  r  left join tbPerOrg p  on r.occuPerID=p.perOrgId  group by r.occuperId,cateId,cateId1,cateId2,p.perOrgName;";
 
             return DAHelper.getDvBySql(sql);
         }
@@ -95,7 +95,7 @@ namespace Selvetix.Finance.DataAccess
         {
             // This matches the id at either the first or the second category level. It applies no
             // person, recType or debt exclusion.
-            string sql = "SELECT sum(" + (isIn ? "RecInDef" : "RecOutDef") + ") FROM tbRecord WHERE  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and  (cateId1='" + sqlText(cateID) + "' or cateId2='" + sqlText(cateID) + "');";
+            string sql = "SELECT sum(" + (isIn ? "RecInDef" : "RecOutDef") + ") FROM tbRecord WHERE  OccuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and  (cateId1='" + sqlText(cateID) + "' or cateId2='" + sqlText(cateID) + "');";
             string result = DAHelper.execScalar(sql).ToString();
             if (string.IsNullOrEmpty(result))
                 return 0;
@@ -113,7 +113,7 @@ namespace Selvetix.Finance.DataAccess
         {
             // Totals are grouped by first-level category only. '-201', '-205' and '-206' are left
             // out at that level.
-            string sql = "select sum(" + (isIn ? "RecInDef" : "RecOutDef") + ") as sSum,cateId1,c.cateName FROM TBRecord r  inner join tbCateInout c on c.cateId=r.cateId1  where " + (isIn ? "recInDef" : "recOutDef") + " is not null and  c.cateType=" + (isIn ? "1" : "0") + "  and cateId1<>'-201' " + (isIncDebt?"":noClaimsDebt_c) + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# " + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and occuPerId='" + sqlText(perId) + "'") + " and cateId1<>'-205' and cateId1<>'-206'  group by cateId1,cateName;";
+            string sql = "select sum(" + (isIn ? "RecInDef" : "RecOutDef") + ") as sSum,cateId1,c.cateName FROM TBRecord r  inner join tbCateInout c on c.cateId=r.cateId1  where " + (isIn ? "recInDef" : "recOutDef") + " is not null and  c.cateType=" + (isIn ? "1" : "0") + "  and cateId1<>'-201' " + (isIncDebt?"":noClaimsDebt_c) + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# " + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and occuPerId='" + sqlText(perId) + "'") + " and cateId1<>'-205' and cateId1<>'-206'  group by cateId1,cateName;";
 
             DataView dv = DAHelper.getDvBySql(sql);
             // The sort applies only to this view, not to the query result. Smallest totals come
@@ -126,7 +126,7 @@ namespace Selvetix.Finance.DataAccess
         /// </summary>
         public static DataView getInOutStat(DateTime startDate, DateTime endDate, string perId, string recType, bool isIncDebt)
         {
-            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum,r.cateId,cateId1,cateid2  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200   and r.cateId<>'-205' and r.cateId<>'-206' " + (isIncDebt ? "" : noClaimsDebt_c) + (perId == "all" ? "" : "and OccuPerID='" + sqlText(perId) + "' ") + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# group by r.cateId,cateId1,cateId2;";
+            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum,r.cateId,cateId1,cateid2  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200   and r.cateId<>'-205' and r.cateId<>'-206' " + (isIncDebt ? "" : noClaimsDebt_c) + (perId == "all" ? "" : "and OccuPerID='" + sqlText(perId) + "' ") + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# group by r.cateId,cateId1,cateId2;";
             return DAHelper.getDvBySql(sql);
         }
         /// <summary>
@@ -136,7 +136,7 @@ namespace Selvetix.Finance.DataAccess
         {
             // Unlike the sibling methods, debt categories are always excluded here, and there is
             // no isIncDebt switch.
-            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum,r.cateId,cateId1,cateid2  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200  and r.cateId1='" + sqlText(cateId) + "' " + noClaimsDebt_c + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and OccuPerID='" + sqlText(perId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "#  and r.cateId<>'-205' and r.cateId<>'-206' group by r.cateId,cateId1,cateId2;";
+            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum,r.cateId,cateId1,cateid2  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200  and r.cateId1='" + sqlText(cateId) + "' " + noClaimsDebt_c + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and OccuPerID='" + sqlText(perId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "#  and r.cateId<>'-205' and r.cateId<>'-206' group by r.cateId,cateId1,cateId2;";
             return DAHelper.getDvBySql(sql);
         }
         /// <summary>
@@ -156,7 +156,7 @@ namespace Selvetix.Finance.DataAccess
         public static DataView getInOutStatByMonth(string perId, DateTime startDate, DateTime endDate, string recType, bool isIncDebt)
         {
             // This yields one row per month within the range, with no category breakdown.
-            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum, cstr(year(occuDate))+'-'+cstr(month(occuDate)) as stDate  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200  and r.cateId<>'-205' and r.cateId<>'-206' " + (isIncDebt ? "" : noClaimsDebt_c) + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and OccuPerID='" + sqlText(perId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# group by  cstr(year(occuDate))+'-'+cstr(month(occuDate))";
+            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum, cstr(year(occuDate))+'-'+cstr(month(occuDate)) as stDate  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200  and r.cateId<>'-205' and r.cateId<>'-206' " + (isIncDebt ? "" : noClaimsDebt_c) + (recType == "all" ? "" : " and r.recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and OccuPerID='" + sqlText(perId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# group by  cstr(year(occuDate))+'-'+cstr(month(occuDate))";
             return DAHelper.getDvBySql(sql);
             
         }
@@ -165,7 +165,7 @@ namespace Selvetix.Finance.DataAccess
         /// </summary>
         public static DataView getInOutListByMonth(string perId, DateTime startDate, DateTime endDate, string recType, bool isIncDebt)
         {
-            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum,r.cateId,cateId1,cateId2,cstr(year(occuDate))+'-'+cstr(month(occuDate)) as stDate  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200  and r.cateId<>'-205' and r.cateId<>'-206' " + (isIncDebt ? "" : noClaimsDebt_c) + (recType == "all" ? "" : " and recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and OccuPerID='" + sqlText(perId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# group by  cstr(year(occuDate))+'-'+cstr(month(occuDate)),r.cateId,cateId1,cateId2;";
+            string sql = "select sum(RecoutDef) as outSum,sum(RecInDef) as inSum,r.cateId,cateId1,cateId2,cstr(year(occuDate))+'-'+cstr(month(occuDate)) as stDate  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where c.cateType<200  and r.cateId<>'-205' and r.cateId<>'-206' " + (isIncDebt ? "" : noClaimsDebt_c) + (recType == "all" ? "" : " and recType=" + sqlNumber(recType)) + (perId == "all" ? "" : " and OccuPerID='" + sqlText(perId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# group by  cstr(year(occuDate))+'-'+cstr(month(occuDate)),r.cateId,cateId1,cateId2;";
 
             return DAHelper.getDvBySql(sql);
         }
@@ -177,7 +177,7 @@ namespace Selvetix.Finance.DataAccess
             // An empty accId totals the Def columns across all accounts with the usual category
             // exclusions. A non-empty accId totals raw Recout/RecIn for that account alone, with
             // no category exclusions.
-            string sql = "select sum(" + (accId == "" ? "RecOutDef" : "Recout") + ") as outSum,sum(" + (accId == "" ? "RecInDef" : "RecIn") + ") as inSum, cstr(year(occuDate))+'-'+cstr(month(occuDate)) as stDate  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where  " + (accId == "" ? " c.cateType<200  and r.cateId<>'-205' and r.cateId<>'-206' " : " accId='" + sqlText(accId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# group by  cstr(year(occuDate))+'-'+cstr(month(occuDate))";
+            string sql = "select sum(" + (accId == "" ? "RecOutDef" : "Recout") + ") as outSum,sum(" + (accId == "" ? "RecInDef" : "RecIn") + ") as inSum, cstr(year(occuDate))+'-'+cstr(month(occuDate)) as stDate  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where  " + (accId == "" ? " c.cateType<200  and r.cateId<>'-205' and r.cateId<>'-206' " : " accId='" + sqlText(accId) + "' ") + " and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# group by  cstr(year(occuDate))+'-'+cstr(month(occuDate))";
 
             return DAHelper.getDvBySql(sql);
         }
@@ -191,7 +191,7 @@ namespace Selvetix.Finance.DataAccess
         public static DataView getAccInOutStat(string accId, DateTime startDate, DateTime endDate)
         {
             // This uses raw Recout/RecIn for one account. No category or debt exclusions apply.
-            string sql = "select sum(Recout) as outSum,sum(RecIn) as inSum,r.cateId,cateId1,cateid2  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where  r.accId='" + sqlText(accId) + "'  and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# group by r.cateId,cateId1,cateId2;";
+            string sql = "select sum(Recout) as outSum,sum(RecIn) as inSum,r.cateId,cateId1,cateid2  from TBRecord r inner join tbCateInout c on c.cateId=r.cateId  where  r.accId='" + sqlText(accId) + "'  and occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# group by r.cateId,cateId1,cateId2;";
 
             return DAHelper.getDvBySql(sql);
 
@@ -204,7 +204,7 @@ namespace Selvetix.Finance.DataAccess
         {
             // The left join keeps accounts that have no records in the range, and for those outSum
             // and inSum come back null.
-            string sql = "select s.*,a.accName,a.balance,a.moneyName,a.beginDate,a.accType,a.ownerID,a.accFlag from tbAccount a left join  (SELECT sum(Recout) AS outSum, sum(RecIn) AS inSum,accId  FROM  TBRecord where  occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss") + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss") + "# GROUP BY accId) as s on a.accId=s.accId";
+            string sql = "select s.*,a.accName,a.balance,a.moneyName,a.beginDate,a.accType,a.ownerID,a.accFlag from tbAccount a left join  (SELECT sum(Recout) AS outSum, sum(RecIn) AS inSum,accId  FROM  TBRecord where  occuDate>=#" + startDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# and occuDate<=#" + endDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# GROUP BY accId) as s on a.accId=s.accId";
 
             return DAHelper.getDvBySql(sql);
         }

@@ -24,6 +24,12 @@ namespace Selvetix.Finance.DataAccess.Tests
 
             Assert.Equal("-2", AccountDAL.add(Acc("CASH"), Rec("", 1, null, "2024-03-01"), null, null, out msg));
             Assert.Equal(2, AccountDAL.getAll().Count);
+
+            AccountInfo euro = Acc("Euro", balance: 12.5m);
+            RecordInfo open = Rec("", 12.5m, null, "2024-02-01");
+            string id = InCulture("de-DE", () => AccountDAL.add(euro, open, null, null, out string m));
+            Assert.Equal(12.5m, Balance(id));
+            Assert.Equal(new decimal[] { 12.5m }, RunningBalances(id));
         }
 
         [Fact]
@@ -90,6 +96,9 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Null(AccountDAL.getByID(from));
             Assert.Equal(new decimal[] { 100, 150, 160 }, RunningBalances(to));
             Assert.Equal(to, PlanDAL.getPlanByType("all")[0]["accMainID"]);
+
+            Assert.True(AccountDAL.uniteAcc(NewAcc("No total", 20, 21), to));
+            Assert.Equal(8, AccountDAL.getByID(to).Total);
         }
 
         [Fact]

@@ -77,6 +77,10 @@ namespace Selvetix.Finance.DataAccess.Tests
             Assert.Null(DAHelper.execScalar("select * from tbRecord where occuPerID<>'rob'"));
             Assert.False(AdminDAL.isUseredPerOrg(shop));
             Assert.Equal(1, AdminDAL.perOrgDelByID(shop));
+
+            DAHelper.execNonQuery("delete from tbPerOrg");
+            Assert.NotEqual("-1", AdminDAL.perOrgAdd(new PerOrgInfo("", "First", 0, "")));
+            Assert.NotNull(AdminDAL.perOrgGetByName("First"));
         }
 
         [Fact]

@@ -89,6 +89,17 @@ namespace Selvetix.Finance.DataAccess.Tests
                 + type + "," + (parent == "0" ? 1 : 2) + ",1)");
         }
 
+        /// <summary>
+        /// Runs f under the named culture, as on a machine set to it.
+        /// </summary>
+        protected static T InCulture<T>(string name, Func<T> f)
+        {
+            CultureInfo saved = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try { return f(); }
+            finally { CultureInfo.CurrentCulture = saved; }
+        }
+
         protected static decimal Balance(string accId)
         {
             return AccountDAL.getByID(accId).Balance;

@@ -107,6 +107,20 @@ namespace Selvetix.Finance.DataAccess.Tests
             RecordDAL.outAcc(Rec(cash, null, 80, "2024-04-01", doId: "o"), out msg);
             Assert.True(RecordDAL.editRecord(RecordDAL.getAboutByID(RecId("o")), Rec(cash, null, 30, "2024-04-01"), null, out msg));
             Assert.Equal(105, Balance(cash));
+
+            Assert.True(RecordDAL.editRecord(RecordDAL.getAboutByID(RecId("t")), Rec(cash, 30, null, "2024-05-01"), Rec(bank, null, 30, "2024-05-01", isMain: false), out msg));
+            Assert.Equal(new decimal[] { 100, 105, 75, 105 }, RunningBalances(cash));
+        }
+
+        [Fact]
+        public void R7_EditRecordThatFailsChangesNoRunningBalance()
+        {
+            string shares = NewAcc("Shares", 0, 51, 0);
+            RecordDAL.investIn(Rec(shares, 50, null, "2024-02-01", quantity: 10, doId: "b"), Rec(cash, null, 50, "2024-02-01", doId: "b", isMain: false), out msg);
+            RecordDAL.investIn(Rec(shares, 20, null, "2024-03-01", quantity: 4), Rec(cash, null, 20, "2024-03-01"), out msg);
+            Assert.False(RecordDAL.editRecord(RecordDAL.getAboutByID(RecId("b")), Rec(shares, 60, null, "2024-02-01"), Rec(cash, null, 60, "2024-02-01", isMain: false), out msg));
+            Assert.Equal(new decimal[] { 0, 50, 70 }, RunningBalances(shares));
+            Assert.Equal(new decimal[] { 100, 50, 30 }, RunningBalances(cash));
         }
 
         [Fact]

@@ -41,6 +41,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         public void S1_APersonsTotals()
         {
             Assert.Equal(1000, StatDAL.perInStat("1", start, end));
+            Assert.Equal(1000, InCulture("fi-FI", () => StatDAL.perInStat("1", start, end)));
             Assert.Equal(1200, StatDAL.perInStat("all", start, end));
             Assert.Equal(0, StatDAL.perInStat("all", next, next.AddYears(1)));
             Assert.Equal(50, StatDAL.perOutStat("1", start, end));

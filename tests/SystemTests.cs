@@ -48,6 +48,11 @@ namespace Selvetix.Finance.DataAccess.Tests
             string cash = NewAcc("Cash", 100);
             Assert.True(AdminDAL.RecInAdd(Record("r2", cash, "", "30", "", T), "'" + cash + "'", "'x1'", "'x1'", "''", "'p9'"));
             Assert.Equal(70, Balance(cash));
+            Assert.True(AdminDAL.RecInAdd(Record("r5", "src", "40", "", "", T), "'" + cash + "'", "'x1'", "'x1'", "''", "'p9'"));
+            Assert.Equal(110, Balance(cash));
+            Assert.True(AdminDAL.RecInEdit(Record("r5", "src", "60", "", "", T), "'" + cash + "'", "'x1'", "'x1'", "''", "'p9'"));
+            Assert.Equal(130, Balance(cash));
+            Assert.False(AdminDAL.RecInDel(new[] { "'dl'", "'tbRecord'", "'none'" }));
         }
 
         [Fact]
@@ -62,6 +67,7 @@ namespace Selvetix.Finance.DataAccess.Tests
                 "insert into tbAccount (accID,accName,accType,balance) values ('cash','Cash',1,70)",
                 "insert into tbRecord (recordID,accID,cateID,recIn,quantity,occuDate) values ('b','inv','-35',100,10,'2024/02/01')",
                 "insert into tbRecord (recordID,accID,cateID,recOut,quantity,occuDate) values ('c','inv','-36',20,4,'2024/03/01')",
+                "insert into tbRecord (recordID,accID,cateID,recIn,occuDate) values ('e','inv','x',5,'2024/04/01')",
                 "insert into tbRecord (recordID,accID,cateID,recIn,occuDate) values ('a','cash','x',100,'2024/01/01')",
                 "insert into tbRecord (recordID,accID,cateID,recOut,occuDate) values ('d','cash','x',30,'2023/12/01')",
                 "insert into tbPlan (planID,planName,planType,beginDate,doTimes,planMoney,cateID) values ('p','Plan',15,'2024/01/01',0,0,'-71')" }, out msg));
@@ -77,7 +83,7 @@ namespace Selvetix.Finance.DataAccess.Tests
                 Assert.True(AdminDAL.checkIsExitField("tbRecord", "accBalance") && AdminDAL.checkIsExitField("tbRecord", "ACCQUANTITY"));
                 Assert.True(AdminDAL.checkIsExitField("tbPlan", "pRecType") && AdminDAL.checkIsExitField("tbPlan", "lastBuildTime"));
                 Assert.Equal(new decimal[] { -30, 70 }, RunningBalances("cash"));
-                Assert.Equal(new decimal[] { 100, 80 }, RunningBalances("inv"));
+                Assert.Equal(new decimal[] { 100, 80, 85 }, RunningBalances("inv"));
                 Assert.Equal(6, DAHelper.execScalar("select accQuantity from tbRecord where recordID='c'"));
                 Assert.Equal(DBNull.Value, DAHelper.execScalar("select accQuantity from tbRecord where recordID='a'"));
                 Assert.Equal((byte)21, DAHelper.execScalar("select recType from tbRecord where recordID='c'"));
