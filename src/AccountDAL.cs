@@ -187,21 +187,21 @@ namespace Selvetix.Finance.DataAccess
         }
 
         /// <summary>
-        /// Moves all records and plans of formId onto toId, adds its balance to toId and deletes
-        /// formId.
+        /// Moves all records and plans of fromId onto toId, adds its balance to toId and deletes
+        /// fromId.
         /// </summary>
-        public static bool uniteAcc(string formId, string toId)
+        public static bool uniteAcc(string fromId, string toId)
         {
             // Read before the deletion, since its balance and total are needed for the update.
-            AccountInfo acc = getByID(formId);
+            AccountInfo acc = getByID(fromId);
 
             List<string> list = new List<string>();
             // Total is added only for fund and credit types; such an account with no total adds 0.
             list.Add("update tbAccount set "+(acc.Type==(byte)AccountDAL.emType.fund||acc.Type==(byte)AccountDAL.emType.credit?"total=total+"+acc.Total.GetValueOrDefault().ToString(CultureInfo.InvariantCulture)+",":"")+"Balance=Balance+" + acc.Balance.ToString(CultureInfo.InvariantCulture) + ",updateTime=Now() where accId='" + esc(toId) + "';");
-            list.Add("update tbRecord set accId='" + esc(toId) + "' where accId='" + esc(formId) + "';");
-            list.Add("update tbPlan set accMainId='" + esc(toId) + "' where accMainId='" + esc(formId) + "';");
-            list.Add("update tbPlan set accOutId='" + esc(toId) + "' where accOutId='" + esc(formId) + "';");
-            list.Add("delete from tbAccount where accId='" + esc(formId) + "';");
+            list.Add("update tbRecord set accId='" + esc(toId) + "' where accId='" + esc(fromId) + "';");
+            list.Add("update tbPlan set accMainId='" + esc(toId) + "' where accMainId='" + esc(fromId) + "';");
+            list.Add("update tbPlan set accOutId='" + esc(toId) + "' where accOutId='" + esc(fromId) + "';");
+            list.Add("delete from tbAccount where accId='" + esc(fromId) + "';");
 
             string reMsg;
             if (DAHelper.cusSqlListWithTran(list,out reMsg) == 1)

@@ -789,17 +789,17 @@ namespace Selvetix.Finance.DataAccess
         string oldQ=oldRec.Quantity==null?"":oldRec.Quantity.ToString();
         if(oldAccId==accId.Remove(accId.Length-1).Remove(0,1))
         {
-            decimal cutBalance=recIn!=string.Empty?decimal.Parse(newRec[5],CultureInfo.InvariantCulture)-decimal.Parse(recIn,CultureInfo.InvariantCulture):decimal.Parse(newRec[7],CultureInfo.InvariantCulture)-oldRec.RecOut.Value;
+            decimal dif=recIn!=string.Empty?decimal.Parse(newRec[5],CultureInfo.InvariantCulture)-decimal.Parse(recIn,CultureInfo.InvariantCulture):decimal.Parse(newRec[7],CultureInfo.InvariantCulture)-oldRec.RecOut.Value;
             if(recIn!=string.Empty)
             {
-                sqlList.Add("update tbAccount set balance=balance+"+cutBalance.ToString(CultureInfo.InvariantCulture)+","
+                sqlList.Add("update tbAccount set balance=balance+"+dif.ToString(CultureInfo.InvariantCulture)+","
                     +(oldQ==string.Empty?"":"total=total+"+((int.Parse(newRec[9])-int.Parse(oldQ)).ToString(CultureInfo.InvariantCulture))+",")+"updateTime=now() where accId='"+oldAccId+"';");
                         
 
             }
             else
             {
-                sqlList.Add("update tbAccount set balance=balance-"+cutBalance.ToString(CultureInfo.InvariantCulture)+","
+                sqlList.Add("update tbAccount set balance=balance-"+dif.ToString(CultureInfo.InvariantCulture)+","
                     +(oldQ==string.Empty?"":"total=total-"+((int.Parse(newRec[9])-int.Parse(oldQ)).ToString(CultureInfo.InvariantCulture))+",")+"updateTime=now() where accId='"+oldAccId+"';");
 			
             }

@@ -532,11 +532,11 @@ namespace Selvetix.Finance.DataAccess
 		/// <returns>查询结果集</returns>
 		public static DataView getRecSearch(RecordSearchSelect sea)
 		{
-			bool isAllAcc = sea.AccId != string.Empty;
+			bool isOneAcc = sea.AccId != string.Empty;
 			StringBuilder sbSql = new StringBuilder();
 			sbSql.Append("select s.*,c.cateName from tbCateInout as c inner join");
             sbSql.Append("(select accId,recordId,cateId,quantity,");
-            sbSql.Append(isAllAcc ? "recIn,recOut," : "recIndef as recIn,recOutDef as recOut,");
+            sbSql.Append(isOneAcc ? "recIn,recOut," : "recIndef as recIn,recOutDef as recOut,");
             sbSql.Append("occuDate,accBalance,occuPerID,r.Remark,p.perOrgName,r.createTime from tbRecord r left join tbPerOrg p  ");
 			sbSql.Append("on r.occuPerID=p.perOrgId where  OccuDate>=#" + sea.StartDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
             sbSql.Append("# and occuDate<=#" + sea.EndDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "# ");
@@ -544,22 +544,22 @@ namespace Selvetix.Finance.DataAccess
             {
                 sbSql.Append(" and occuPerId='" + toSqlText(sea.PerId) + "' ");
             }
-			if (isAllAcc)
+			if (isOneAcc)
 			{
 				sbSql.Append(" and accId='" + toSqlText(sea.AccId) + "' ");
 			}
 			if (sea.MinMoney != string.Empty)
 			{
 				string minMoney = toSqlNumber(sea.MinMoney);
-				sbSql.Append(" and (" + (isAllAcc ? "recIn" : "recInDef") + ">=" + minMoney
-					+ " or " + (isAllAcc ? "recOut" : "recOutDef") + ">=" + minMoney
+				sbSql.Append(" and (" + (isOneAcc ? "recIn" : "recInDef") + ">=" + minMoney
+					+ " or " + (isOneAcc ? "recOut" : "recOutDef") + ">=" + minMoney
 					+ " )");
 			}
 			if (sea.MaxMoney != string.Empty)
 			{
 				string maxMoney = toSqlNumber(sea.MaxMoney);
-				sbSql.Append(" and (" + (isAllAcc ? "recIn" : "recInDef") + "<=" + maxMoney
-					+ " or " + (isAllAcc ? "recOut" : "recOutDef") + "<=" + maxMoney
+				sbSql.Append(" and (" + (isOneAcc ? "recIn" : "recInDef") + "<=" + maxMoney
+					+ " or " + (isOneAcc ? "recOut" : "recOutDef") + "<=" + maxMoney
 					+ " )");
 			}
             if (!string.IsNullOrEmpty(sea.Remark))
@@ -734,13 +734,13 @@ namespace Selvetix.Finance.DataAccess
 			DataRowView r1 = oldView[0];
 
 			sqlstr.AddRange(getAccEditSql(r1, newRec1));
-			sqlstr.AddRange(getRecoutEditSql(r1,newRec1));
+			sqlstr.AddRange(getRecEditSql(r1,newRec1));
 		    
 			if (oldView.Count==2 & newRec2!=null)
 			{
 				DataRowView r2 = oldView[1];
 				sqlstr.AddRange(getAccEditSql(r2, newRec2));
-				sqlstr.AddRange(getRecoutEditSql(r2,newRec2));
+				sqlstr.AddRange(getRecEditSql(r2,newRec2));
 			}
             else if (oldView.Count == 1 & newRec2 != null)//原来第二个为初始余额,现在不为0
 			{
@@ -780,13 +780,13 @@ namespace Selvetix.Finance.DataAccess
 			List<string> sqlstr = new List<string>() ;
             DataRowView r1 = oldView[0];
 			sqlstr.AddRange(getAccEditSql(r1, newRec1));
-			sqlstr.AddRange(getRecoutEditSql(r1, newRec1));
+			sqlstr.AddRange(getRecEditSql(r1, newRec1));
 
 			if (oldView.Count > 1)
 			{
 				DataRowView r2= oldView[1];
 				sqlstr.AddRange(getAccEditSql(r2, newRec2));
-				sqlstr.AddRange(getRecoutEditSql(r2, newRec2));
+				sqlstr.AddRange(getRecEditSql(r2, newRec2));
 			}
 			int count = DAHelper.cusSqlListWithTran(sqlstr, out msg);
 			return count == 1;
@@ -801,7 +801,7 @@ namespace Selvetix.Finance.DataAccess
 		/// <param name="r">旧记录</param>
 		/// <param name="newRec">新记录</param>
 		/// <returns>SQL语句列表</returns>
-		private static List<string> getRecoutEditSql(DataRowView r, RecordInfo newRec)
+		private static List<string> getRecEditSql(DataRowView r, RecordInfo newRec)
 		{
 			List<string> sqlstr = new List<string>() ;
             sqlstr.Add(getUpdateRecBalanceSQLForDel(r["recIn"].ToString() != string.Empty, r["Quantity"].ToString() == string.Empty,
