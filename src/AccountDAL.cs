@@ -68,10 +68,10 @@ namespace Selvetix.Finance.DataAccess
         /// </summary>
         internal  static string getAddAccSortNo()
         {
-            string tempStr = DAHelper.execScalar("select max(sortNo) from tbAccount;").ToString();
+            string maxSortNo = DAHelper.execScalar("select max(sortNo) from tbAccount;").ToString();
             // max over no rows comes back as DBNull, whose text is empty, hence the check.
-            int tempInt = tempStr == string.Empty ? 0 : int.Parse(tempStr); tempInt++;
-            return tempInt.ToString();
+            int sortNo = maxSortNo == string.Empty ? 0 : int.Parse(maxSortNo); sortNo++;
+            return sortNo.ToString();
         }
 
         /// <summary>
@@ -226,9 +226,9 @@ namespace Selvetix.Finance.DataAccess
             List<string> list = new List<string>();
             list.Add("update tbAccount set SortNO=" + intValue(sortNo1) + ",updateTime=Now() where accId='" + esc(id1) + "';");
             list.Add("update tbAccount set SortNO=" + intValue(sortNo2) + ",updateTime=Now() where accId='" + esc(id2) + "';");
-            string a;
+            string msg;
 
-            return DAHelper.cusSqlListWithTran(list, out a) == 1;
+            return DAHelper.cusSqlListWithTran(list, out msg) == 1;
         }
 
         public static DataView getAll()

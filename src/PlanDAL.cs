@@ -356,8 +356,8 @@ namespace Selvetix.Finance.DataAccess
         public static string getBudgetByMonth(string cateId, int month)
         {
             string sql = "select m" + month + " from tbBudget where bCateId='" + escText(cateId) + "';";
-            object cateFYS = DAHelper.execScalar(sql);
-            if ((cateFYS == null) || (cateFYS.ToString() == string.Empty))
+            object budget = DAHelper.execScalar(sql);
+            if ((budget == null) || (budget.ToString() == string.Empty))
             {
                 //查询其下级是否有费用，有则统计（一级计划时，设定的预算在二级上！）
                 sql = "select sum(m" + month + ") from tbBudget where bCateId  in(select cateId from tbCateInOut where  parentId='" + escText(cateId) + "')";//数据库的bcateid都是非null
@@ -365,7 +365,7 @@ namespace Selvetix.Finance.DataAccess
             }
             else
             {
-                return cateFYS.ToString();
+                return budget.ToString();
             }
         }
         #endregion

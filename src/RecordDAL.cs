@@ -934,16 +934,16 @@ namespace Selvetix.Finance.DataAccess
 				return null;
 			}
 			List<string> sqlstr = new List<string>() ;
-			string _in=Convert.ToString(r["recIn"], CultureInfo.InvariantCulture);
+			string recIn=Convert.ToString(r["recIn"], CultureInfo.InvariantCulture);
 			string accId = r["accId"].ToString();
 			string quan = r["quantity"].ToString();
 			bool isNoHasQuan=quan==string.Empty;
-			string totalUpdateStr = isNoHasQuan ? "" : ("total=total+(" + (_in != string.Empty ? "-" : "") + quan + "),");
+			string totalUpdateStr = isNoHasQuan ? "" : ("total=total+(" + (recIn != string.Empty ? "-" : "") + quan + "),");
 
-			bool b1=_in!=string.Empty;
-			if (b1)
+			bool isIn=recIn!=string.Empty;
+			if (isIn)
 			{
-				sqlstr.Add("update tbAccount set Balance=Balance-" + _in + ","
+				sqlstr.Add("update tbAccount set Balance=Balance-" + recIn + ","
 					+ totalUpdateStr + "updateTime=now() where accId='" + accId + "';");
 			}
 			else
@@ -952,8 +952,8 @@ namespace Selvetix.Finance.DataAccess
 					+ totalUpdateStr + "updateTime=now() where accId='" + accId + "';");
 			}
 			sqlstr.Add("delete from tbRecord where recordId='" + r["recordId"].ToString() + "';");
-            sqlstr.Add(getUpdateRecBalanceSQLForDel(b1, isNoHasQuan,
-                _in, Convert.ToString(r["recOut"], CultureInfo.InvariantCulture), quan, r["occuDate"].ToString(), r["createTime"].ToString(), r["accId"].ToString()));
+            sqlstr.Add(getUpdateRecBalanceSQLForDel(isIn, isNoHasQuan,
+                recIn, Convert.ToString(r["recOut"], CultureInfo.InvariantCulture), quan, r["occuDate"].ToString(), r["createTime"].ToString(), r["accId"].ToString()));
 
 			return sqlstr;
 		}
