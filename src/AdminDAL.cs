@@ -108,14 +108,13 @@ namespace Selvetix.Finance.DataAccess
             DataRowView dr=DAHelper.getRowBySql(strSql);
             if(dr==null) return null;
 
-            MoneyTypeInfo m=new MoneyTypeInfo(
+            return new MoneyTypeInfo(
                 dr["MoneyName"].ToString() ,
                 dr["ab"].ToString(),
                 decimal.Parse(dr["Rate"].ToString()),
                 bool.Parse(dr["isDef"].ToString()),
                 DateTime.Parse(dr["updateTime"].ToString())
                 );
-            return m;
         }
         /// <summary>
         /// 查询是否已存在币种名称
@@ -449,7 +448,7 @@ namespace Selvetix.Finance.DataAccess
         }
         public static  DataView cateGetNoHide()
         {
-            string strSql = "select * from tbCateInOut where isHide=false order by cateType, sortNO asc;"; ;
+            string strSql = "select * from tbCateInOut where isHide=false order by cateType, sortNO asc;";
             return DAHelper.getDvBySql(strSql);
         }
 
@@ -465,7 +464,7 @@ namespace Selvetix.Finance.DataAccess
             if(dr==null) 
                 return null;
 
-            CateInfo c=new CateInfo(
+            return new CateInfo(
                         dr["cateId"].ToString() ,
                         dr["cateName"].ToString(),
                         byte.Parse(dr["cateType"].ToString()),
@@ -474,7 +473,6 @@ namespace Selvetix.Finance.DataAccess
                         byte.Parse(dr["cateLevel"].ToString()),
                         dr["parentName"].ToString() 
                         );
-            return c;
         }
         /// <summary>
         /// 查询是否已存在分类名称

@@ -162,8 +162,7 @@ namespace Selvetix.Finance.DataAccess
             string sql = "select noteDate,noteText from tbNote where awoke"
                 + " and noteDate<=#" + date.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture)
                 + "# order by noteDate asc;";
-            DataView dv = DAHelper.getDvBySql(sql);
-            return dv;
+            return DAHelper.getDvBySql(sql);
         }
 
         /// <summary>

@@ -36,13 +36,12 @@ namespace Selvetix.Finance.DataAccess
         public static string getPlanAddSql(PlanInfo p, out string planId)
         {
             planId = DAHelper.getID();//业务逻辑层无法分配ID，只能这里分配
-            string sql = "insert into tbPlan (PlanID,PlanName,PlanType,remark,Freq,BeginDate,EndDate,doTimes,AutoDo,PlanMoney,CateID,OccuPerID,AccMainID,AccOutID,pRecType,lastBuildTime) values ('"
+            return "insert into tbPlan (PlanID,PlanName,PlanType,remark,Freq,BeginDate,EndDate,doTimes,AutoDo,PlanMoney,CateID,OccuPerID,AccMainID,AccOutID,pRecType,lastBuildTime) values ('"
                 + planId + "','" + escText(p.Name) + "'," + p.PlanType + ",'" + escText(p.Remark) + "','" + p.Freq + "','" + p.BeginDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
                 + "'," + ((p.EndDate == null) ? "null" : ("'" + p.EndDate.Value.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"))
                 + "," + p.DoTimes.ToString(CultureInfo.InvariantCulture) + "," + p.IsAutoDo + "," + p.Money.ToString(CultureInfo.InvariantCulture) + ",'" + p.CateID + "','"
                 + p.OccuPerID + "','" + p.AccMainID + "','" + p.AccOutID + "'," + p.PRecType+",'"
                 + p.LastBuildTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)+"');";
-            return sql;
         }
 
         /// <summary>

@@ -107,8 +107,8 @@ namespace Selvetix.Finance.DataAccess
         private string _remark;
         private string _freq;
         private DateTime _beginDate;
-        private DateTime? _endDate = new DateTime?();
-        private DateTime? _doDate = new DateTime?();
+        private DateTime? _endDate;
+        private DateTime? _doDate;
         private int _doTimes;
         private int _doSum;
         private bool _autoDo;

@@ -27,8 +27,7 @@ namespace Selvetix.Finance.DataAccess
 		public static bool inAcc(RecordInfo inRec, out string msg)
 		{
 			List<string> inAcc = new List<string>(getTransferInAccSql(inRec));
-			int count = DAHelper.cusSqlListWithTran(inAcc, out msg);
-			return count == 1;
+			return DAHelper.cusSqlListWithTran(inAcc, out msg) == 1;
 		}
 
 		/// <summary>
@@ -40,8 +39,7 @@ namespace Selvetix.Finance.DataAccess
 		public static bool outAcc(RecordInfo outRec, out string msg)
 		{
 			List<string> outAcc = new List<string>(getTransferOutAccSql(outRec));
-			int count = DAHelper.cusSqlListWithTran(outAcc, out msg);
-			return count == 1;
+			return DAHelper.cusSqlListWithTran(outAcc, out msg) == 1;
 		}
 
 		/// <summary>
@@ -55,8 +53,7 @@ namespace Selvetix.Finance.DataAccess
 		{
 			List<string> inAcc = new List<string>(getTransferInAccSql(inRec));
 			inAcc.AddRange(getTransferOutAccSql(outRec));
-            int count = DAHelper.cusSqlListWithTran(inAcc, out msg);
-            return count == 1;
+            return DAHelper.cusSqlListWithTran(inAcc, out msg) == 1;
 		}
 
 		/// <summary>
@@ -74,8 +71,7 @@ namespace Selvetix.Finance.DataAccess
 			{
 				claimsIn.AddRange(AccountDAL.getCloseAccSql(claimsRec.AccID));
 			}
-			int count = DAHelper.cusSqlListWithTran(claimsIn, out msg);
-			return count == 1;
+			return DAHelper.cusSqlListWithTran(claimsIn, out msg) == 1;
 
 		}
 
@@ -90,8 +86,7 @@ namespace Selvetix.Finance.DataAccess
 		{
 			List<string> claimsAdd = new List<string>(getTransferInAccSql(claimsRec));
 			claimsAdd.AddRange(getTransferOutAccSql(outRec));
-			int count = DAHelper.cusSqlListWithTran(claimsAdd, out msg);
-			return count == 1;
+			return DAHelper.cusSqlListWithTran(claimsAdd, out msg) == 1;
 		}
 
 		/// <summary>
@@ -109,8 +104,7 @@ namespace Selvetix.Finance.DataAccess
             {
                 debtOut.AddRange(AccountDAL.getCloseAccSql(debtRec.AccID));
             }
-            int count = DAHelper.cusSqlListWithTran(debtOut, out msg);
-            return count == 1;
+            return DAHelper.cusSqlListWithTran(debtOut, out msg) == 1;
 		}
 
 		/// <summary>
@@ -124,8 +118,7 @@ namespace Selvetix.Finance.DataAccess
 		{
             List<string> debtAdd = new List<string>(getTransferInAccSql(debtRec));
             debtAdd.AddRange(getTransferInAccSql(inRec));
-            int count = DAHelper.cusSqlListWithTran(debtAdd, out msg);
-            return count == 1;
+            return DAHelper.cusSqlListWithTran(debtAdd, out msg) == 1;
 		}
 
 		/// <summary>
@@ -141,8 +134,7 @@ namespace Selvetix.Finance.DataAccess
 			bigRecPay.AddRange(getAddSqlStr(bigAssetsRec));
 			bigRecPay.Add("update tbAccount set Balance=balance+" + Convert.ToString(bigAssetsRec.RecIn, CultureInfo.InvariantCulture)
 				+ ",UpdateTime=Now() where accId='" + bigAssetsRec.AccID + "';");
-			int count = DAHelper.cusSqlListWithTran(bigRecPay, out msg);
-			return count == 1;
+			return DAHelper.cusSqlListWithTran(bigRecPay, out msg) == 1;
 		}
 
 		/// <summary>
@@ -159,8 +151,7 @@ namespace Selvetix.Finance.DataAccess
 			bigAssetsOut.Add("update tbAccount set Balance=0,Total=0,UpdateTime=Now() where accId='"
                 + bigAssetsRec.AccID + "';");
 			bigAssetsOut.AddRange(AccountDAL.getCloseAccSql(bigAssetsRec.AccID));
-            int count = DAHelper.cusSqlListWithTran(bigAssetsOut, out msg);
-			return count == 1;
+            return DAHelper.cusSqlListWithTran(bigAssetsOut, out msg) == 1;
 		}
 
 		/// <summary>
@@ -177,8 +168,7 @@ namespace Selvetix.Finance.DataAccess
 			investIn.Add("update tbAccount set Balance=Balance+" + Convert.ToString(investRec.RecIn, CultureInfo.InvariantCulture)
 			             +",total=total+"+investRec.Quantity.ToString()
                          + ",updateTime=now() where accId='" + investRec.AccID + "';");
-            int count = DAHelper.cusSqlListWithTran(investIn, out msg);
-			return count == 1;
+            return DAHelper.cusSqlListWithTran(investIn, out msg) == 1;
 		}
 
 		/// <summary>
@@ -199,8 +189,7 @@ namespace Selvetix.Finance.DataAccess
             {
                 investout.AddRange(AccountDAL.getCloseAccSql(investRec.AccID));
             }
-            int count = DAHelper.cusSqlListWithTran(investout, out msg);
-            return count == 1;
+            return DAHelper.cusSqlListWithTran(investout, out msg) == 1;
 		}
 
 		/// <summary>
@@ -214,8 +203,7 @@ namespace Selvetix.Finance.DataAccess
 		{
             List<string> insure = new List<string>(getTransferOutAccSql(outRec));
             insure.AddRange(getTransferInAccSql(insureRec));
-            int count = DAHelper.cusSqlListWithTran(insure, out msg);
-            return count == 1;
+            return DAHelper.cusSqlListWithTran(insure, out msg) == 1;
 		}
 
 		/// <summary>
@@ -700,8 +688,7 @@ namespace Selvetix.Finance.DataAccess
 			infoData.Add("isMain", r["IsMain"].ToString());
 			infoData.Add("doType", r["doType"].ToString());
             infoData.Add("recType", r["recType"].ToString());
-			RecordInfo info = new RecordInfo(infoData);
-			return info;
+			return new RecordInfo(infoData);
 		}
 
         /// <summary>
@@ -763,8 +750,7 @@ namespace Selvetix.Finance.DataAccess
                 sqlstr.Add(getUpdateRecBalanceSQLForDel(r2["recIn"].ToString() != string.Empty, r2["Quantity"].ToString() == string.Empty,
                     Convert.ToString(r2["RecIn"], CultureInfo.InvariantCulture), Convert.ToString(r2["recOut"], CultureInfo.InvariantCulture), r2["Quantity"].ToString(), r2["occuDate"].ToString(), r2["createTime"].ToString(), r2["accId"].ToString()));
             }
-			int count = DAHelper.cusSqlListWithTran(sqlstr, out msg);
-			return count == 1;
+			return DAHelper.cusSqlListWithTran(sqlstr, out msg) == 1;
 		}
 
 		/// <summary>
@@ -788,8 +774,7 @@ namespace Selvetix.Finance.DataAccess
 				sqlstr.AddRange(getAccEditSql(r2, newRec2));
 				sqlstr.AddRange(getRecEditSql(r2, newRec2));
 			}
-			int count = DAHelper.cusSqlListWithTran(sqlstr, out msg);
-			return count == 1;
+			return DAHelper.cusSqlListWithTran(sqlstr, out msg) == 1;
 		}
 		#endregion
 
@@ -918,8 +903,7 @@ namespace Selvetix.Finance.DataAccess
 			{
 				sqlstr.AddRange(getDelOneRecSql(r));
 			}
-			int count = DAHelper.cusSqlListWithTran(sqlstr,out msg);
-			return count == 1;
+			return DAHelper.cusSqlListWithTran(sqlstr,out msg) == 1;
 		 }
 
 		/// <summary>
