@@ -698,7 +698,7 @@ namespace Selvetix.Finance.DataAccess
             string sql = "insert into tbAccount (AccID,AccName,AccType,AccNO,OwnerID,OrganID,MoneyName,"
                 + "BeginDate,Remark,Total,Balance,sortNO,accFlag,createTime,updateTime) values ("
                 + a[0] + "," + a[1] + "," + a[2] + "," + a[3] + "," + ownerId + "," + orgId + "," + a[6] + "," + a[7]
-                + "," + a[8] + "," + (a[2] == "21" || a[2] == "51" ? "0" : "null") + ",0," +sortNo + ","+a[9]+ "," + a[10]+ "," + a[11]+");";
+                + "," + a[8] + "," + (a[2] == AccountDAL.emType.fund.ToString("D") || a[2] == AccountDAL.emType.credit.ToString("D") ? "0" : "null") + ",0," +sortNo + ","+a[9]+ "," + a[10]+ "," + a[11]+");";
             return DAHelper.execNonQuery(sql) == 1;
         }
 
@@ -914,7 +914,7 @@ namespace Selvetix.Finance.DataAccess
         DataView dv=AccountDAL.getAll();
         foreach(DataRowView dr in dv)
         {
-            if(!ReSetRecTabBalanceForAcc(dr["accId"].ToString(),dr["accType"].ToString()=="51"))
+            if(!ReSetRecTabBalanceForAcc(dr["accId"].ToString(),dr["accType"].ToString()==AccountDAL.emType.credit.ToString("D")))
             {
                 dv.Dispose();
                 return false;
