@@ -8,7 +8,7 @@ namespace Selvetix.Finance.DataAccess.Tests
     public class AccountTests : DbTest
     {
         [Fact]
-        public void A1_AddOpensAnAccountWithItsRecordTransferAndTurnedTransferPlan()
+        public void AddOpensAnAccountWithItsRecordTransferAndTurnedTransferPlan()
         {
             string bank = NewAcc("Bank", 1000);
             string msg;
@@ -33,7 +33,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A1_AddGivesANonTransferPlanTheNewAccount()
+        public void AddGivesANonTransferPlanTheNewAccount()
         {
             string msg;
             string cash = AccountDAL.add(Acc("Cash"), Rec("", 0, null, "2024-02-01"), null, Plan("p", 15, accOut: "x"), out msg);
@@ -41,7 +41,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A2_AddDebtAccountWithItsDebtRecordAndTransferIn()
+        public void AddDebtAccountWithItsDebtRecordAndTransferIn()
         {
             string bank = NewAcc("Bank", 100);
             string msg;
@@ -54,7 +54,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A3_EditChangesDetailsButNotToAnotherAccountsName()
+        public void EditChangesDetailsButNotToAnotherAccountsName()
         {
             string cash = NewAcc("Cash");
             NewAcc("Bank");
@@ -67,7 +67,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A4_EditBalanceAddsItsRecordAndSetsBalanceAndTotal()
+        public void EditBalanceAddsItsRecordAndSetsBalanceAndTotal()
         {
             string fund = NewAcc("Fund", 100, 21, 1);
             string msg;
@@ -81,7 +81,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A5_UniteMovesRecordsPlansBalanceAndTotalAndRecomputesRunningBalances()
+        public void UniteMovesRecordsPlansBalanceAndTotalAndRecomputesRunningBalances()
         {
             string to = NewAcc("To", 100, 21, 5);
             string from = NewAcc("From", 50, 21, 3, "2024-01-10");
@@ -102,7 +102,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A6_SortSetReordersAccounts()
+        public void SortSetReordersAccounts()
         {
             string a = NewAcc("A");
             string b = NewAcc("B");
@@ -111,7 +111,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A7_LooksAccountsUp()
+        public void LooksAccountsUp()
         {
             string cash = NewAcc("Cash");
             string claims = NewAcc("Claims", 0, 61);
@@ -137,7 +137,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A8_CloseDropsPlansAndOpenReopens()
+        public void CloseDropsPlansAndOpenReopens()
         {
             string cash = NewAcc("Cash");
             PlanDAL.add(Plan("p", accMain: cash));
@@ -151,7 +151,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void A9_IsUseredAccountAndDelete()
+        public void IsUseredAccountAndDelete()
         {
             string cash = NewAcc("Cash");
             PlanDAL.add(Plan("p", accMain: cash));

@@ -13,7 +13,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M1_Currencies()
+        public void Currencies()
         {
             Assert.Equal(1, AdminDAL.moneyTypeAdd("Dollar", "USD", 7.1m));
             Assert.Equal(-2, AdminDAL.moneyTypeAdd("DOLLAR", "XXX", 1));
@@ -41,7 +41,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M2_PeopleAndOrganisations()
+        public void PeopleAndOrganisations()
         {
             string bob = AdminDAL.perOrgAdd(new PerOrgInfo("", "Bob", 0, "it's bob"));
             string shop = AdminDAL.perOrgAdd(new PerOrgInfo("", "Shop", 1, ""));
@@ -84,7 +84,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M3_Categories()
+        public void Categories()
         {
             string food = AdminDAL.cateInOutAdd(new CateInfo("", "Food", 0, "0", "", 1));
             string meal = AdminDAL.cateInOutAdd(new CateInfo("", "Meal", 0, food, "", 2));
@@ -119,7 +119,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M3_CateUniteIntoTopAndSecondLevel()
+        public void CateUniteIntoTopAndSecondLevel()
         {
             string food = AdminDAL.cateInOutAdd(new CateInfo("", "Food", 0, "0", "", 1));
             string meal = AdminDAL.cateInOutAdd(new CateInfo("", "Meal", 0, food, "", 2));
@@ -145,7 +145,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M4_OperationLog()
+        public void OperationLog()
         {
             Assert.Equal(1, AdminDAL.logAdd("it's done", "me"));
             DateTime now = DateTime.Now;
@@ -160,7 +160,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M5_DeletionLog()
+        public void DeletionLog()
         {
             DateTime now = DateTime.Now;
             Assert.Equal(1, AdminDAL.delLogAdd("tbRecord", "r1"));

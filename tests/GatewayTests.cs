@@ -8,7 +8,7 @@ namespace Selvetix.Finance.DataAccess.Tests
     public class GatewayTests : DbTest
     {
         [Fact]
-        public void G1_RunsSqlThroughTheGateway()
+        public void RunsSqlThroughTheGateway()
         {
             string id = DAHelper.getID();
             Assert.NotEqual(id, DAHelper.getID());

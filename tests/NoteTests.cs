@@ -15,7 +15,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void N1_KeepsADaysNote()
+        public void KeepsADaysNote()
         {
             string body = "it's a \"quoted\" body; with ? and #";
             Assert.Equal(1, Note.saveNote(day.AddHours(15), body, " 2024/1/31 ", true));
@@ -39,7 +39,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void N2_FindsNotes()
+        public void FindsNotes()
         {
             foreach (string d in new[] { "2023-12-24", "2024-01-02", "2024-01-20", "2024-03-05", "2024-11-30" })
                 Note.saveNote(DateTime.Parse(d), "b", "Café with Zoë on " + d, false);
@@ -58,7 +58,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void N3_Reminders()
+        public void Reminders()
         {
             Note.saveNote(day, "b", "later", true);
             Note.saveNote(day.AddDays(-2), "b", "earlier", true);

@@ -9,7 +9,7 @@ namespace Selvetix.Finance.DataAccess.Tests
     public class PlanTests : DbTest
     {
         [Fact]
-        public void P1_KeepsPlans()
+        public void KeepsPlans()
         {
             string id = PlanDAL.add(Plan("rent", 15, "acc", "", "2024-12-31", money: 12.5m));
             PlanInfo p = PlanDAL.getByID(id);
@@ -47,7 +47,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void P1_SetPlanFlagClosesTheAccountOfAShare()
+        public void SetPlanFlagClosesTheAccountOfAShare()
         {
             string acc = NewAcc("Share");
             string id = PlanDAL.add(Plan("share", accMain: acc, accOut: "share"));
@@ -57,7 +57,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void P2_PlanItems()
+        public void PlanItems()
         {
             string id = PlanDAL.add(Plan("rent"));
             string item = PlanDAL.addPlanItem(id, new DateTime(2024, 2, 1), false);
@@ -91,7 +91,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void P3_Budgets()
+        public void Budgets()
         {
             Cate("food", 0);
             Cate("meal", 0, "food");

@@ -17,7 +17,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R1_InOutAndTransferMoveBalancesAndRunningBalances()
+        public void InOutAndTransferMoveBalancesAndRunningBalances()
         {
             string bank = NewAcc("Bank", 500);
             Assert.True(RecordDAL.inAcc(Rec(cash, 50, null, "2024-03-01"), out msg));
@@ -30,7 +30,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R2_ClaimsAddAndClaimsInClosingTheAccount()
+        public void ClaimsAddAndClaimsInClosingTheAccount()
         {
             string claims = NewAcc("Claims", 0, 61);
             Assert.True(RecordDAL.claimsAdd(Rec(cash, null, 40, "2024-02-01"), Rec(claims, 40, null, "2024-02-01"), out msg));
@@ -42,7 +42,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R3_DebtAddAndDebtOutClosingTheAccount()
+        public void DebtAddAndDebtOutClosingTheAccount()
         {
             string debt = NewAcc("Debt", 0, 101);
             Assert.True(RecordDAL.debtAdd(Rec(debt, 60, null, "2024-02-01"), Rec(cash, 60, null, "2024-02-01"), out msg));
@@ -55,7 +55,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R4_BigAssetsPayAndOut()
+        public void BigAssetsPayAndOut()
         {
             string house = NewAcc("House", 0, 41, 0);
             Assert.True(RecordDAL.bigAssetsPay(Rec(house, 80, null, "2024-02-01"), Rec(cash, null, 80, "2024-02-01"), out msg));
@@ -70,7 +70,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R5_InvestInAndOutCarryQuantity()
+        public void InvestInAndOutCarryQuantity()
         {
             string inv = NewAcc("Shares", 0, 51, 0);
             Assert.True(RecordDAL.investIn(Rec(inv, 50, null, "2024-02-01", quantity: 10), Rec(cash, null, 50, "2024-02-01"), out msg));
@@ -84,7 +84,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R6_InsureOut()
+        public void InsureOut()
         {
             string insure = NewAcc("Insurance", 300, 81);
             Assert.True(RecordDAL.insureOut(Rec(cash, 70, null, "2024-02-01"), Rec(insure, null, 70, "2024-02-01"), out msg));
@@ -93,7 +93,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R7_EditRecordMovesBalancesAndRunningBalances()
+        public void EditRecordMovesBalancesAndRunningBalances()
         {
             string bank = NewAcc("Bank", 500);
             RecordDAL.transAcc(Rec(cash, 10, null, "2024-02-01", doId: "t"), Rec(bank, null, 10, "2024-02-01", doId: "t", isMain: false), out msg);
@@ -113,7 +113,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R7_EditRecordThatFailsChangesNoRunningBalance()
+        public void EditRecordThatFailsChangesNoRunningBalance()
         {
             string shares = NewAcc("Shares", 0, 51, 0);
             RecordDAL.investIn(Rec(shares, 50, null, "2024-02-01", quantity: 10, doId: "b"), Rec(cash, null, 50, "2024-02-01", doId: "b", isMain: false), out msg);
@@ -124,7 +124,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R7_EditCreateAccRecordKeepsAddsAndRemovesTheSecondRecord()
+        public void EditCreateAccRecordKeepsAddsAndRemovesTheSecondRecord()
         {
             string bank = NewAcc("Bank", 500);
             string acc = AccountDAL.add(Acc("New", balance: 50), Rec("", 50, null, "2024-02-01", doId: "n"), Rec(bank, null, 50, "2024-02-01", doId: "n", isMain: false), null, out msg);
@@ -142,7 +142,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R8_DelRecordPutsBalancesBack()
+        public void DelRecordPutsBalancesBack()
         {
             string bank = NewAcc("Bank", 500);
             RecordDAL.transAcc(Rec(cash, 10, null, "2024-02-01", doId: "t"), Rec(bank, null, 10, "2024-02-01", doId: "t", isMain: false), out msg);
@@ -179,7 +179,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R9_QueriesRecords()
+        public void QueriesRecords()
         {
             Sample();
             RecordInfo r2 = RecordDAL.getByID(RecId("r2"));
@@ -219,7 +219,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R10_SearchesRecordsByEachCondition()
+        public void SearchesRecordsByEachCondition()
         {
             Sample();
             Func<string, string, string, bool, string, string, string, string, int> search = (acc, per, cate, levOne, remark, min, max, recType) =>
@@ -236,7 +236,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void R11_CommonWords()
+        public void CommonWords()
         {
             Assert.True(RecordDAL.commWordAdd("it's"));
             Assert.True(RecordDAL.commWordAdd("b"));

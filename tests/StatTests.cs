@@ -38,7 +38,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void S1_APersonsTotals()
+        public void APersonsTotals()
         {
             Assert.Equal(1000, StatDAL.perInStat("1", start, end));
             Assert.Equal(1000, InCulture("fi-FI", () => StatDAL.perInStat("1", start, end)));
@@ -61,7 +61,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void S2_TotalsByCategory()
+        public void TotalsByCategory()
         {
             Assert.Equal(new decimal[] { 100 }, Sums(StatDAL.getStatByOneLevPer("all", start, end, false, "all", false), "sSum"));
             DataView withDebt = StatDAL.getStatByOneLevPer("all", start, end, false, "all", true);
@@ -80,7 +80,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void S3_TotalsOverTime()
+        public void TotalsOverTime()
         {
             DataView year = StatDAL.getInOutStatByYear("all", "2024", "all", false);
             Assert.Equal(5, year.Count);
@@ -101,7 +101,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void S4_TotalsByAccount()
+        public void TotalsByAccount()
         {
             Assert.Equal(7, StatDAL.getAccInOutStat(cash, start, end).Count);
             Assert.Equal(new decimal[] { 0, 0, 0, 0, 300, 500, 1200 }, Sums(StatDAL.getAccInOutStat(cash, start, end), "inSum"));

@@ -14,7 +14,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M6_TakesInAnotherCopysChanges()
+        public void TakesInAnotherCopysChanges()
         {
             Assert.True(AdminDAL.moneyInAdd("'Euro'", "7.8", "'EUR'", T));
             Assert.Equal(new DateTime(2024, 3, 1, 10, 0, 0), AdminDAL.moneyTypeGetByName("Euro").UpdateTime);
@@ -56,7 +56,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M7_UpgradesAnOlderDatabase()
+        public void UpgradesAnOlderDatabase()
         {
             string msg;
             Assert.Equal(1, DAHelper.cusSqlListWithTran(new List<string> {
@@ -99,7 +99,7 @@ namespace Selvetix.Finance.DataAccess.Tests
         }
 
         [Fact]
-        public void M8_ClearDBKeepsCurrenciesPeopleAndCategories()
+        public void ClearDBKeepsCurrenciesPeopleAndCategories()
         {
             string cash = NewAcc("Cash", 100);
             PlanDAL.addPlanItem(PlanDAL.add(Plan("p", accMain: cash)), new DateTime(2024, 2, 1), false);
