@@ -830,7 +830,7 @@ namespace Selvetix.Finance.DataAccess
                 + (isNoHasQuan ? "" : (",accQuantity=accQuantity" + (isOut ? "-" : "+") + newRec.Quantity.ToString()))
                 + " where accId='" + newRec.AccID + "' and (occuDate>#" + newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
                 + "# or (occuDate=#" + newRec.OccuDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
-                + "# and createTime>#" + ((DateTime)r["createTime"]).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
+                + "# and createTime>#" + cTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)
                 + "#));");
 			return sqlstr;
 		}
@@ -922,9 +922,9 @@ namespace Selvetix.Finance.DataAccess
 			string accId = r["accId"].ToString();
 			string quan = r["quantity"].ToString();
 			bool isNoHasQuan=quan==string.Empty;
-			string totalUpdateStr = isNoHasQuan ? "" : ("total=total+(" + (recIn != string.Empty ? "-" : "") + quan + "),");
-
 			bool isIn=recIn!=string.Empty;
+			string totalUpdateStr = isNoHasQuan ? "" : ("total=total+(" + (isIn ? "-" : "") + quan + "),");
+
 			if (isIn)
 			{
 				sqlstr.Add("update tbAccount set Balance=Balance-" + recIn + ","
